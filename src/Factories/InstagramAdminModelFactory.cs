@@ -275,7 +275,7 @@ public class InstagramAdminModelFactory
 
         var storeId = await _storeContext.GetActiveStoreScopeConfigurationAsync();
         var accounts = await _accountService.SearchAccountsAsync(storeId,
-            searchUsername: searchModel.SearchUsername,
+            username: searchModel.SearchUsername,
             pageIndex: searchModel.Page - 1,
             pageSize: searchModel.PageSize);
 
@@ -427,7 +427,7 @@ public class InstagramAdminModelFactory
 
         var storeId = await _storeContext.GetActiveStoreScopeConfigurationAsync();
         var keywords = await _keywordService.SearchKeywordsAsync(storeId,
-            searchKeyword: searchModel.SearchKeyword,
+            keyword: searchModel.SearchKeyword,
             pageIndex: searchModel.Page - 1,
             pageSize: searchModel.PageSize);
 
@@ -567,11 +567,11 @@ public class InstagramAdminModelFactory
     {
         ArgumentNullException.ThrowIfNull(searchModel);
 
-        // A status of 0, which is the "All" entry, is replaced by AwaitingApproval when the search
+        // A status of 0, which is the "All" entry, is replaced by Pending when the search
         // page first opens. The queue therefore starts filtered to items that need action.
         if (searchModel.SearchStatusId == 0)
         {
-            searchModel.SearchStatusId = (int)PendingReplyStatus.AwaitingApproval;
+            searchModel.SearchStatusId = (int)PendingReplyStatus.Pending;
         }
 
         await PreparePendingStatusesAsync(searchModel.AvailableStatuses, withAll: true);
@@ -738,7 +738,7 @@ public class InstagramAdminModelFactory
             : _dateTimeHelper.ConvertToUtcTime(searchModel.SearchCreatedTo.Value.AddDays(1), timeZone);
 
         var entries = await _eventLogService.SearchLogAsync(storeId, level: level,
-            traceId: searchModel.SearchTraceId, createdFromUtc: fromUtc, createdToUtc: toUtc,
+            traceId: searchModel.SearchTraceId, createdOnFromUtc: fromUtc, createdOnToUtc: toUtc,
             pageIndex: searchModel.Page - 1, pageSize: searchModel.PageSize);
 
         return await new LogListModel().PrepareToGridAsync(searchModel, entries, () =>
@@ -866,11 +866,11 @@ public class InstagramAdminModelFactory
     /// </summary>
     private async Task<string> GetBusinessCategoryNameAsync(int businessCategoryId)
     {
-        // Unknown category ids are labelled as Other, so stale or out-of-range values still get a
+        // Unknown category ids are labelled as None, so stale or out-of-range values still get a
         // resource key.
         var category = Enum.IsDefined(typeof(TemplateBusinessCategory), businessCategoryId)
             ? (TemplateBusinessCategory)businessCategoryId
-            : TemplateBusinessCategory.Other;
+            : TemplateBusinessCategory.None;
 
         return await _localizationService.GetResourceAsync($"Plugins.Misc.InstagramAutomation.FlowTemplate.Category.{category}");
     }
@@ -893,7 +893,7 @@ public class InstagramAdminModelFactory
         ArgumentNullException.ThrowIfNull(searchModel);
 
         var storeId = await _storeContext.GetActiveStoreScopeConfigurationAsync();
-        var optOuts = await _optOutService.SearchOptOutsAsync(storeId, searchFromUser: searchModel.SearchFromUser,
+        var optOuts = await _optOutService.SearchOptOutsAsync(storeId, fromUser: searchModel.SearchFromUser,
             pageIndex: searchModel.Page - 1, pageSize: searchModel.PageSize);
 
         return await new OptOutListModel().PrepareToGridAsync(searchModel, optOuts, () =>
@@ -1142,7 +1142,7 @@ public class InstagramAdminModelFactory
         ArgumentNullException.ThrowIfNull(searchModel);
 
         var storeId = await _storeContext.GetActiveStoreScopeConfigurationAsync();
-        var buttons = await _flowButtonService.GetAllButtonsAsync(storeId, searchLabel: searchModel.SearchLabel,
+        var buttons = await _flowButtonService.GetAllButtonsAsync(storeId, search: searchModel.SearchLabel,
             pageIndex: searchModel.Page - 1, pageSize: searchModel.PageSize);
         // Usage counts are read once for the store and looked up per row. Buttons absent from the
         // map are in use 0 times.
@@ -1214,7 +1214,7 @@ public class InstagramAdminModelFactory
         ArgumentNullException.ThrowIfNull(searchModel);
 
         var storeId = await _storeContext.GetActiveStoreScopeConfigurationAsync();
-        var phrases = await _reaskPhraseService.GetAllPhrasesAsync(storeId, searchText: searchModel.SearchText,
+        var phrases = await _reaskPhraseService.GetAllPhrasesAsync(storeId, search: searchModel.SearchText,
             pageIndex: searchModel.Page - 1, pageSize: searchModel.PageSize);
         // Phrases missing from the usage map show an in-use count of 0.
         var usage = await _libraryUsageService.GetPhraseUsageAsync(storeId);

@@ -118,7 +118,7 @@ public class InstagramAutomationLicenseService : IInstagramAutomationLicenseServ
         }
     }
 
-    public virtual async Task<(int KeywordsUsed, int KeywordLimit)> GetTrialKeywordUsageAsync(int storeId)
+    public virtual async Task<(int Used, int Limit)> GetTrialKeywordUsageAsync(int storeId)
     {
         try
         {

@@ -1,5 +1,4 @@
 using Nop.Plugin.Misc.InstagramAutomation.Flows.Templates;
-using Nop.Plugin.Misc.InstagramAutomation.Helpers;
 
 namespace Nop.Plugin.Misc.InstagramAutomation.Localization;
 

@@ -501,13 +501,13 @@ namespace Nop.Plugin.Misc.InstagramAutomation.Services
                     // Any exception marks the whole event Failed, and it is not picked up again
                     // here; replies already queued for earlier items in the same payload stay
                     // queued.
-                    instagramEvent.StatusId = (int)EventStatus.Processed;
+                    instagramEvent.StatusId = (int)InstagramEventStatus.Processed;
                     instagramEvent.ProcessedOnUtc = DateTime.UtcNow;
                     await _eventService.UpdateEventAsync(instagramEvent);
                 }
                 catch (Exception ex)
                 {
-                    instagramEvent.StatusId = (int)EventStatus.Failed;
+                    instagramEvent.StatusId = (int)InstagramEventStatus.Failed;
                     instagramEvent.ProcessedOnUtc = DateTime.UtcNow;
                     await _eventService.UpdateEventAsync(instagramEvent);
 
@@ -822,7 +822,7 @@ namespace Nop.Plugin.Misc.InstagramAutomation.Services
             // A quick-reply payload takes priority over the typed text as the trigger.
             var resolution = _flowParser.Resolve(flow, conversation.StepKey, message.Trigger);
 
-            if (resolution.Outcome == FlowOutcome.Advanced || resolution.Outcome == FlowOutcome.CommitWithRedirectOffer)
+            if (resolution.Outcome == FlowOutcome.Advance || resolution.Outcome == FlowOutcome.CatchAll)
             {
                 if (resolution.NextStep != null)
                 {
@@ -944,7 +944,7 @@ namespace Nop.Plugin.Misc.InstagramAutomation.Services
 
         private async System.Threading.Tasks.Task<string> BuildMismatchNudgeAsync(FlowDefinition flow, string currentStepKey)
         {
-            var hint = _flowParser.GetExpectedHint(flow, currentStepKey, optionLimit: 2);
+            var hint = _flowParser.GetExpectedHint(flow, currentStepKey, maxPhrases: 2);
             if (string.IsNullOrWhiteSpace(hint))
                 return await _localizationService.GetResourceAsync(MISMATCH_NUDGE_GENERIC_RESOURCE);
 

@@ -228,7 +228,7 @@ public class InstagramConversationPollerService : IInstagramConversationPoller
 
         if (ingested > 0)
         {
-            await _eventLogService.LogAsync(storeId, _eventLogService.GenerateTraceId(), SocialEventLogLevel.Information, STEP_POLL_MESSAGES,
+            await _eventLogService.LogAsync(storeId, _eventLogService.GenerateTraceId(), SocialEventLogLevel.Info, STEP_POLL_MESSAGES,
                 $"Ingested {ingested} polled message(s) from the conversation with '{conversation.FromUsername ?? conversation.FromUser}'.",
                 socialAccountId: account.Id);
         }

@@ -5,6 +5,7 @@ using Microsoft.AspNetCore.Mvc.Rendering;
 using Nop.Plugin.Misc.InstagramAutomation.Domain;
 using Nop.Plugin.Misc.InstagramAutomation.Licensing;
 using Nop.Plugin.Misc.InstagramAutomation.Models.Configuration;
+using Nop.Plugin.Misc.InstagramAutomation.Models.License;
 using Nop.Plugin.Misc.InstagramAutomation.Services;
 using Nop.Plugin.Misc.InstagramAutomation.Services.Notifications;
 using Nop.Services.Configuration;
@@ -14,6 +15,7 @@ using Nop.Services.Localization;
 using Nop.Services.Logging;
 using Nop.Services.Messages;
 using Nop.Services.Security;
+using Nop.Web.Framework;
 using Nop.Web.Framework.Controllers;
 using Nop.Web.Framework.Mvc.Filters;
 

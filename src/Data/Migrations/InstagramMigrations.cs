@@ -109,7 +109,7 @@ public class Migration_0007_LibraryAndReaskLocales : Migration
 
             foreach (var (resourceName, texts) in InstagramLibraryLocaleResources.Resources)
             {
-                var value = spanish ? texts.es : texts.en;
+                var value = spanish ? texts.Es : texts.En;
 
                 // The match is case-insensitive and per language, so a key stored with different
                 // casing is still found and replaced rather than duplicated. Only the first match
@@ -297,7 +297,7 @@ public class Migration_0011_KeywordUxLocales : Migration
 
             foreach (var (resourceName, texts) in InstagramKeywordUxLocaleResources.Resources)
             {
-                var value = spanish ? texts.es : texts.en;
+                var value = spanish ? texts.Es : texts.En;
 
                 var existing = existingResources
                     .FirstOrDefault(x => x.ResourceName.ToLower() == resourceName.ToLower()
@@ -370,7 +370,7 @@ public class Migration_0013_KeywordUx2Locales : Migration
 
             foreach (var (resourceName, texts) in InstagramKeywordUx2LocaleResources.Resources)
             {
-                var value = spanish ? texts.es : texts.en;
+                var value = spanish ? texts.Es : texts.En;
 
                 var existing = existingResources
                     .FirstOrDefault(x => x.ResourceName.ToLower() == resourceName.ToLower()
@@ -418,7 +418,7 @@ public class Migration_0014_KeywordUx3Locales : Migration
 
             foreach (var (resourceName, texts) in InstagramKeywordUx3LocaleResources.Resources)
             {
-                var value = spanish ? texts.es : texts.en;
+                var value = spanish ? texts.Es : texts.En;
 
                 var existing = existingResources
                     .FirstOrDefault(x => x.ResourceName.ToLower() == resourceName.ToLower()
@@ -474,7 +474,7 @@ public class Migration_0015_KeywordActionsLocales : Migration
 
             foreach (var (resourceName, texts) in InstagramKeywordUx4LocaleResources.Resources)
             {
-                var value = spanish ? texts.es : texts.en;
+                var value = spanish ? texts.Es : texts.En;
 
                 var existing = existingResources
                     .FirstOrDefault(x => x.ResourceName.ToLower() == resourceName.ToLower()

@@ -67,6 +67,6 @@ public class Migration_0004_MessagePolling : Migration
             .OnColumn(nameof(InstagramProcessedMessage.MessageId)).Ascending()
             .WithOptions()
             .Unique()
-            .NonClustered();
+            .WithOptions().NonClustered();
     }
 }

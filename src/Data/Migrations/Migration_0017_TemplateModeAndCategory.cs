@@ -79,7 +79,7 @@ public class Migration_0017_TemplateModeAndCategory : Migration
                 || seo.Equals("mx", StringComparison.OrdinalIgnoreCase)
                 || seo.Equals("es", StringComparison.OrdinalIgnoreCase);
 
-            foreach (var pair in InstagramTemplateGalleryLocaleResources.Resources)
+            foreach (var pair in Localization.InstagramTemplateGalleryLocaleResources.Resources)
             {
                 var resourceName = pair.Key;
                 var value = isSpanish ? pair.Value.EsMx : pair.Value.EnUs;

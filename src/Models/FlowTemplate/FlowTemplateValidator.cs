@@ -1,6 +1,5 @@
 using System.Text.Json;
 using FluentValidation;
-using Nop.Plugin.Misc.InstagramAutomation.Data.Models;
 using Nop.Plugin.Misc.InstagramAutomation.Domain;
 using Nop.Plugin.Misc.InstagramAutomation.Services.Flows;
 using Nop.Services.Localization;
@@ -32,8 +31,8 @@ public class FlowTemplateValidator : BaseNopValidator<FlowTemplateModel>
         // Only the two response modes are accepted. Any other enum member or unknown number fails
         // with the mode hint.
         RuleFor(model => model.ResponseModeId)
-            .Must(modeId => modeId == (int) FlowResponseMode.WebhookEndpoint
-                            || modeId == (int) FlowResponseMode.CloudRelay)
+            .Must(modeId => modeId == (int) ResponseMode.PublicAndDm
+                            || modeId == (int) ResponseMode.GuidedFlow)
             .WithMessageAwait(localizationService.GetResourceAsync(
                 "Plugins.Misc.InstagramAutomation.FlowTemplate.Fields.ResponseMode.Hint"));
 

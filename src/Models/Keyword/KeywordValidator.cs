@@ -1,6 +1,7 @@
 using FluentValidation;
 using Nop.Data;
 using Nop.Plugin.Misc.InstagramAutomation.Services.Flows;
+using Nop.Plugin.Misc.InstagramAutomation.Domain;
 using Nop.Services.Localization;
 using Nop.Web.Framework.Validators;
 
@@ -57,10 +58,10 @@ public class KeywordValidator : BaseNopValidator<KeywordModel>
             .NotEmpty()
             .WithMessageAwait(localizationService.GetResourceAsync("Plugins.Misc.InstagramAutomation.Keyword.Validation.PublicReplyRequired"));
 
-        // A direct message text is only required when the response mode is Message.
+        // A direct message text is only required when the response mode is PublicAndDm.
         RuleFor(model => model.DmText)
             .NotEmpty()
-            .When(model => model.ResponseModeId == (int)InstagramAutomationResponseMode.Message)
+            .When(model => model.ResponseModeId == (int)ResponseMode.PublicAndDm)
             .WithMessageAwait(localizationService.GetResourceAsync("Plugins.Misc.InstagramAutomation.Keyword.Validation.DmTextRequired"));
 
         // Re-ask delays are capped at the conversation window, falling back to 24 hours when the
@@ -68,7 +69,7 @@ public class KeywordValidator : BaseNopValidator<KeywordModel>
         var maxReaskMinutes = (settings.ConversationWindowHours > 0 ? settings.ConversationWindowHours : 24) * 60;
         var flowRequiredMessage = localizationService.GetResourceAsync("Plugins.Misc.InstagramAutomation.Keyword.Validation.FlowRequired").Result;
 
-        When(model => model.ResponseModeId == (int)InstagramAutomationResponseMode.Flow, () =>
+        When(model => model.ResponseModeId == (int)ResponseMode.GuidedFlow, () =>
         {
             RuleFor(model => model.DmFlowJson)
                 .Custom((json, context) =>

@@ -72,11 +72,11 @@ namespace Nop.Plugin.Misc.InstagramAutomation.Services.Dashboard
             var since24h = DateTime.UtcNow.AddHours(-24);
             // Enum values are cast to int up front because the tables store status and level as
             // integer ids, which lets linq2db translate the comparisons into SQL.
-            var sentStatusId = (int)InstagramReplyStatus.Sent;
-            var pendingStatusId = (int)InstagramReplyStatus.PendingApproval;
-            var failedStatusId = (int)InstagramReplyStatus.Failed;
+            var sentStatusId = (int)PendingReplyStatus.Sent;
+            var pendingStatusId = (int)PendingReplyStatus.Pending;
+            var failedStatusId = (int)PendingReplyStatus.Failed;
             var activeConversationStatusId = (int)ConversationStatus.Active;
-            var errorLevelId = (int)SocialLogLevel.Error;
+            var errorLevelId = (int)SocialEventLogLevel.Error;
             // Clamped to at least one hour so a zero or negative setting still gives a cutoff in
             // the past. For example, a value of 24 counts windows touched in the last 24 hours,
             // and a value of 0 counts those touched in the last hour.

@@ -59,4 +59,70 @@ namespace Nop.Plugin.Misc.InstagramAutomation.Services.Flows
         [JsonPropertyName("expected")]
         public List<string> Expected { get; set; } = new List<string>();
     }
+
+    public class FlowStep
+    {
+        [JsonPropertyName("key")]
+        public string Key { get; set; }
+
+        [JsonPropertyName("text")]
+        public string Text { get; set; }
+
+        [JsonPropertyName("resourceUrl")]
+        public string ResourceUrl { get; set; }
+
+        [JsonPropertyName("isTerminal")]
+        public bool IsTerminal { get; set; }
+
+        /// <summary>
+        /// Older stored shape; the parser upcasts it into Transitions and clears it.
+        /// </summary>
+        [JsonPropertyName("quickReplies")]
+        public List<FlowQuickReply> QuickReplies { get; set; }
+
+        [JsonPropertyName("transitions")]
+        public List<FlowTransition> Transitions { get; set; }
+
+        [JsonPropertyName("reask")]
+        public FlowReask Reask { get; set; }
+    }
+
+    public class FlowTransition
+    {
+        /// <summary>
+        /// "text" or "button".
+        /// </summary>
+        [JsonPropertyName("mode")]
+        public string Mode { get; set; }
+
+        [JsonPropertyName("label")]
+        public string Label { get; set; }
+
+        [JsonPropertyName("expected")]
+        public List<string> Expected { get; set; }
+
+        [JsonPropertyName("payload")]
+        public string Payload { get; set; }
+
+        [JsonPropertyName("nextStepKey")]
+        public string NextStepKey { get; set; }
+
+        /// <summary>
+        /// Library button the transition was picked from, if any.
+        /// </summary>
+        [JsonPropertyName("catalogButtonId")]
+        public int? CatalogButtonId { get; set; }
+    }
+
+    public class FlowReaskAttempt
+    {
+        [JsonPropertyName("text")]
+        public string Text { get; set; }
+
+        /// <summary>
+        /// Library re-ask phrase the text was picked from, if any.
+        /// </summary>
+        [JsonPropertyName("phraseId")]
+        public int? PhraseId { get; set; }
+    }
 }

@@ -515,12 +515,19 @@ public class FlowDefinitionParser : IFlowDefinitionParser
             }
         }
 
-        // Reverse search: steps that can reach at least one terminal step.
-        var reachesTerminal = new Dictionary<string, bool>(StringComparer.Ordinal);
-        // Every step is visited, not only reachable ones, so the memo covers the whole graph. Each
-        // root gets a fresh cycle stack.
-        foreach (var step in flow.Steps)
-            CanReachTerminal(flow, step, steps, reachesTerminal, new HashSet<string>(StringComparer.Ordinal));
+        // Reverse search: steps that can reach at least one terminal step. Starting from the
+        // terminal steps, a step joins once one of its targets has joined, until nothing changes,
+        // so the result does not depend on step order or on cycles.
+        var reachesTerminal = steps.Values.Where(step => IsTerminalStep(flow, step)).Select(step => step.Key).ToHashSet(StringComparer.Ordinal);
+        for (var changed = true; changed;)
+        {
+            changed = false;
+            foreach (var step in steps.Values.Where(step => !reachesTerminal.Contains(step.Key)))
+            {
+                if ((step.Transitions ?? new List<FlowTransition>()).Any(transition => transition.NextStepKey != null && reachesTerminal.Contains(transition.NextStepKey)))
+                    changed |= reachesTerminal.Add(step.Key);
+            }
+        }
 
         var anyReachableTerminal = false;
 
@@ -537,7 +544,7 @@ public class FlowDefinitionParser : IFlowDefinitionParser
                 continue;
             }
 
-            if (reachesTerminal.TryGetValue(step.Key, out var reaches) && reaches)
+            if (reachesTerminal.Contains(step.Key))
                 anyReachableTerminal = true;
             else
                 result.AddError(FlowValidationCode.UnreachableTerminal, stepKey: step.Key);
@@ -559,53 +566,6 @@ public class FlowDefinitionParser : IFlowDefinitionParser
             // Unreachable steps are only warnings, so they do not block saving the flow.
             result.AddWarning(FlowValidationCode.OrphanStep, stepKey: step.Key);
         }
-    }
-
-    /// <summary>
-    /// Determines (memoized) whether <paramref name="step"/> can reach a terminal step.
-    /// </summary>
-    private static bool CanReachTerminal(
-        FlowDefinition flow,
-        FlowStep step,
-        IReadOnlyDictionary<string, FlowStep> byKey,
-        IDictionary<string, bool> memo,
-        ISet<string> onStack)
-    {
-        if (step == null || string.IsNullOrWhiteSpace(step.Key))
-            return false;
-
-        if (memo.TryGetValue(step.Key, out var cached))
-            return cached;
-
-        if (IsTerminalStep(flow, step))
-        {
-            memo[step.Key] = true;
-            return true;
-        }
-
-        // A step already on the current path closes a cycle. False is returned without memoizing,
-        // so this step is not marked as failing on this path alone.
-        if (!onStack.Add(step.Key))
-            return false; // cycle without a terminal step on this path
-
-        var result = false;
-        foreach (var transition in step.Transitions ?? new List<FlowTransition>())
-        {
-            if (string.IsNullOrWhiteSpace(transition.NextStepKey) || !byKey.TryGetValue(transition.NextStepKey, out var next))
-                continue;
-
-            if (CanReachTerminal(flow, next, byKey, memo, onStack))
-            {
-                result = true;
-                break;
-            }
-        }
-
-        // The memo is written only after the step leaves the stack. Inside a cycle, a step may be
-        // memoized false even though another route through it reaches a terminal.
-        onStack.Remove(step.Key);
-        memo[step.Key] = result;
-        return result;
     }
 
     /// <summary>

@@ -113,7 +113,7 @@ public class DigestScheduleEvaluator : IDigestScheduleEvaluator
             var previousCycle = cycleStart.AddDays(-every) + timeOfDay;
             // The previous cycle can precede the anchor when the first cycle's time has not yet
             // passed; that is reported as null.
-            return previousCycle <= nowLocal ? previousCycle : null;
+            return previousCycle >= anchor ? previousCycle : null;
         }
 
         if (mode == DigestScheduleMode.Weekly)
@@ -122,9 +122,9 @@ public class DigestScheduleEvaluator : IDigestScheduleEvaluator
             if (selectedDays.Count == 0)
                 return null;
 
-            // Seven days back covers every weekday once; today is skipped when its time is still
-            // ahead, because offset 0 is checked against nowLocal.
-            for (var offset = 0; offset < 7; offset++)
+            // Today is skipped when its time is still ahead, because offset 0 is checked against
+            // nowLocal; offset 7 then finds a single selected day equal to today, a week back.
+            for (var offset = 0; offset <= 7; offset++)
             {
                 var date = nowLocal.Date.AddDays(-offset);
                 if (!selectedDays.Contains(date.DayOfWeek))
@@ -201,7 +201,7 @@ public class DigestScheduleEvaluator : IDigestScheduleEvaluator
         nowUtc = DateTime.SpecifyKind(nowUtc, DateTimeKind.Utc);
         var lastSentUtc = ParseUtc(settings.DigestLastSentUtc);
 
-        if (settings.DigestScheduleModeId == (int)DigestScheduleMode.Cooldown)
+        if (settings.DigestScheduleModeId == (int)DigestScheduleMode.Interval)
         {
             if (lastSentUtc == null)
                 return true;
@@ -232,7 +232,7 @@ public class DigestScheduleEvaluator : IDigestScheduleEvaluator
     public DateTime? GetCurrentOccurrenceUtc(InstagramAutomationSettings settings, DateTime nowUtc)
     {
         nowUtc = DateTime.SpecifyKind(nowUtc, DateTimeKind.Utc);
-        if (settings.DigestScheduleModeId == (int)DigestScheduleMode.Cooldown)
+        if (settings.DigestScheduleModeId == (int)DigestScheduleMode.Interval)
         {
             var lastSentUtc = ParseUtc(settings.DigestLastSentUtc);
             if (lastSentUtc == null)
@@ -262,7 +262,7 @@ public class DigestScheduleEvaluator : IDigestScheduleEvaluator
     {
         nowUtc = DateTime.SpecifyKind(nowUtc, DateTimeKind.Utc);
         // Cooldown has no fixed next occurrence.
-        if (settings.DigestScheduleModeId == (int)DigestScheduleMode.Cooldown)
+        if (settings.DigestScheduleModeId == (int)DigestScheduleMode.Interval)
             return null;
 
         var nowLocal = ToLocal(nowUtc);

@@ -54,7 +54,7 @@ public class NotificationDispatcher : INotificationDispatcher
         {
             StoreId = storeId,
             StoreName = store?.Name ?? string.Empty,
-            PendingApprovalCount = await _pendingReplyRepository.Table.CountAsync(reply => reply.StoreId == storeId && reply.StatusId == (int)PendingReplyStatus.PendingApproval),
+            PendingApprovalCount = await _pendingReplyRepository.Table.CountAsync(reply => reply.StoreId == storeId && reply.StatusId == (int)PendingReplyStatus.Pending),
             FailedReplyCount = await _pendingReplyRepository.Table.CountAsync(reply => reply.StoreId == storeId && reply.StatusId == (int)PendingReplyStatus.Failed)
         };
 
@@ -65,7 +65,7 @@ public class NotificationDispatcher : INotificationDispatcher
             {
                 SocialAccountId = account.Id,
                 Label = string.IsNullOrWhiteSpace(account.Label) ? account.Username : account.Label,
-                PendingApprovalCount = await _pendingReplyRepository.Table.CountAsync(reply => reply.StoreId == storeId && reply.SocialAccountId == account.Id && reply.StatusId == (int)PendingReplyStatus.PendingApproval),
+                PendingApprovalCount = await _pendingReplyRepository.Table.CountAsync(reply => reply.StoreId == storeId && reply.SocialAccountId == account.Id && reply.StatusId == (int)PendingReplyStatus.Pending),
                 FailedReplyCount = await _pendingReplyRepository.Table.CountAsync(reply => reply.StoreId == storeId && reply.SocialAccountId == account.Id && reply.StatusId == (int)PendingReplyStatus.Failed)
             };
 

@@ -438,7 +438,7 @@ public class TelegramNotificationService : ITelegramNotificationService
     /// part of the URL. <c>allowed_updates</c> is limited to callback queries.
     /// </summary>
     /// <returns>A task with whether Telegram accepted the webhook and a status code</returns>
-    public async Task<(bool Success, string BotUsername)> SetWebhookAsync(int storeId, string webhookUrl)
+    public async Task<(bool ok, string error)> SetWebhookAsync(int storeId, string webhookUrl)
     {
         var settings = await _settingService.LoadSettingAsync<InstagramAutomationSettings>(storeId);
 
