@@ -121,8 +121,9 @@ public class InstagramTokenService : IInstagramTokenService
         if (token is null || string.IsNullOrEmpty(token.AccessTokenEncrypted))
             return false;
 
-        //not close to expiring: nothing to do.
-        if (token.ExpiresAtUtc.HasValue && token.ExpiresAtUtc.Value > DateTime.UtcNow.AddDays(thresholdDays))
+        //not close to expiring: nothing to do. The days left are compared with the threshold because
+        //UtcNow.AddDays(thresholdDays) overflows for the manual refresh's int.MaxValue, which always refreshes.
+        if (token.ExpiresAtUtc.HasValue && (token.ExpiresAtUtc.Value - DateTime.UtcNow).TotalDays > thresholdDays)
             return false;
 
         var decryptedToken = _encryptionService.DecryptText(token.AccessTokenEncrypted);

@@ -1,37 +1,40 @@
 // Stand-in for nopCommerce's Nop.Data: the data provider, on linq2db over one SQLite database.
 using System.Collections.Concurrent;
-using System.Globalization;
+using System.Data.Common;
 using System.Linq.Expressions;
 using LinqToDB;
 using LinqToDB.Data;
 using LinqToDB.DataProvider.SQLite;
 using LinqToDB.Mapping;
+using Microsoft.Data.Sqlite;
 using Nop.Core;
 using Nop.Data.Mapping;
 
 namespace Nop.Data;
 
 /// <summary>
-/// <see cref="INopDataProvider"/> over one SQLite database. Each entity type is mapped on first use:
-/// the table from <see cref="NameCompatibilityManager"/>, the columns from <see cref="EntityColumns"/>
-/// (the columns <c>Create.TableFor</c> creates), "Id" the identity key. Every call opens and closes
-/// its own connection, so the queryables returned work outside any DI scope.
+/// <see cref="INopDataProvider"/> over one SQLite database. Each entity type is mapped on first use
+/// with linq2db's fluent mapping: the table from <see cref="NameCompatibilityManager"/>, the columns
+/// from <see cref="EntityColumns"/> (those <c>Create.TableFor</c> creates), "Id" the identity key.
+/// Every call opens and closes its own connection, so the queryables returned work outside any DI scope.
 /// </summary>
 public class SqliteNopDataProvider : INopDataProvider
 {
-    private const string DATE_FORMAT = "yyyy-MM-dd HH:mm:ss.fffffff";
-
-    private readonly MappingSchema _mappingSchema = new();
     private readonly ConcurrentDictionary<Type, bool> _mappedTypes = new();
     private readonly object _mappingLock = new();
-    private readonly DataOptions _options;
+    private volatile DataOptions _options;
 
     public SqliteNopDataProvider(string connectionString)
     {
         ArgumentException.ThrowIfNullOrEmpty(connectionString);
 
         ConnectionString = connectionString;
-        _options = new DataOptions().UseSQLite(connectionString, SQLiteProvider.Microsoft).UseMappingSchema(_mappingSchema);
+
+        // Write-ahead logging lets requests read while a background task writes; with synchronous
+        // NORMAL (set on each connection) a commit does not wait for the disk.
+        using var connection = new SqliteConnection(connectionString);
+        connection.Open();
+        Execute(connection, "PRAGMA journal_mode = WAL");
     }
 
     public string ConnectionString { get; }
@@ -119,6 +122,10 @@ public class SqliteNopDataProvider : INopDataProvider
         return new DataConnection(_options);
     }
 
+    /// <summary>
+    /// Maps the entity type if it is new. linq2db caches what it read from a mapping schema, so a
+    /// fresh schema with every mapped type replaces the current one.
+    /// </summary>
     private void EnsureMapped<TEntity>() where TEntity : BaseEntity
     {
         if (_mappedTypes.ContainsKey(typeof(TEntity)))
@@ -129,48 +136,57 @@ public class SqliteNopDataProvider : INopDataProvider
             if (_mappedTypes.ContainsKey(typeof(TEntity)))
                 return;
 
-            var builder = new FluentMappingBuilder(_mappingSchema);
-            var entity = builder.Entity<TEntity>()
-                .HasTableName(NameCompatibilityManager.GetTableName(typeof(TEntity)))
-                .IsColumnRequired();
-
-            foreach (var property in EntityColumns.GetColumnProperties(typeof(TEntity)))
-            {
-                var isId = property.Name == nameof(BaseEntity.Id);
-                var type = Nullable.GetUnderlyingType(property.PropertyType) ?? property.PropertyType;
-                entity.HasAttribute(property, new ColumnAttribute
-                {
-                    Name = property.Name,
-                    IsPrimaryKey = isId,
-                    IsIdentity = isId,
-                    CanBeNull = !isId && (!property.PropertyType.IsValueType || type != property.PropertyType)
-                });
-
-                if (type == typeof(DateTime))
-                    entity.HasAttribute(property, new ValueConverterAttribute { ValueConverter = DateConverter(property.PropertyType) });
-            }
-
+            var mappingSchema = new MappingSchema();
+            var builder = new FluentMappingBuilder(mappingSchema);
+            foreach (var type in _mappedTypes.Keys.Append(typeof(TEntity)))
+                MapEntity(builder, type);
             builder.Build();
+
+            _options = new DataOptions().UseSQLite(ConnectionString, SQLiteProvider.Microsoft).UseMappingSchema(mappingSchema)
+                .UseAfterConnectionOpened(connection => Execute(connection, "PRAGMA synchronous = NORMAL"), null);
             _mappedTypes[typeof(TEntity)] = true;
         }
     }
 
+    private static void MapEntity(FluentMappingBuilder builder, Type entityType)
+    {
+        builder.HasAttribute(entityType, new TableAttribute(NameCompatibilityManager.GetTableName(entityType)) { IsColumnAttributeRequired = true });
+
+        foreach (var property in EntityColumns.GetColumnProperties(entityType))
+        {
+            var isId = property.Name == nameof(BaseEntity.Id);
+            var type = Nullable.GetUnderlyingType(property.PropertyType) ?? property.PropertyType;
+            builder.HasAttribute(property, new ColumnAttribute
+            {
+                Name = property.Name,
+                IsPrimaryKey = isId,
+                IsIdentity = isId,
+                CanBeNull = !isId && (!type.IsValueType || type != property.PropertyType)
+            });
+
+            if (type == typeof(DateTime))
+                builder.HasAttribute(property, new ValueConverterAttribute { ValueConverter = DateConverter(property.PropertyType) });
+        }
+    }
+
     /// <summary>
-    /// Dates are stored as sortable invariant text and read back as UTC.
+    /// Dates are stored as UTC (SQLite keeps them as sortable text) and read back with the UTC kind.
     /// </summary>
     private static IValueConverter DateConverter(Type propertyType)
     {
         if (propertyType == typeof(DateTime))
-            return new ValueConverter<DateTime, string>(date => ToText(date), text => FromText(text), false);
+            return new ValueConverter<DateTime, DateTime>(date => ToUtc(date), date => DateTime.SpecifyKind(date, DateTimeKind.Utc), false);
 
-        return new ValueConverter<DateTime?, string>(date => date.HasValue ? ToText(date.Value) : null,
-            text => text == null ? null : (DateTime?)FromText(text), true);
+        return new ValueConverter<DateTime?, DateTime?>(date => date.HasValue ? ToUtc(date.Value) : null,
+            date => date.HasValue ? DateTime.SpecifyKind(date.Value, DateTimeKind.Utc) : null, true);
     }
 
-    private static string ToText(DateTime date) =>
-        (date.Kind == DateTimeKind.Local ? date.ToUniversalTime() : date).ToString(DATE_FORMAT, CultureInfo.InvariantCulture);
+    private static void Execute(DbConnection connection, string sql)
+    {
+        using var command = connection.CreateCommand();
+        command.CommandText = sql;
+        command.ExecuteNonQuery();
+    }
 
-    private static DateTime FromText(string text) => DateTime.SpecifyKind(
-        DateTime.Parse(text, CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal | DateTimeStyles.AssumeUniversal),
-        DateTimeKind.Utc);
+    private static DateTime ToUtc(DateTime date) => date.Kind == DateTimeKind.Local ? date.ToUniversalTime() : date;
 }

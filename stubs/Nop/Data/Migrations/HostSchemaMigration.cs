@@ -30,6 +30,9 @@ public class HostSchemaMigration : Migration
         CreateTableIfAbsent<PermissionRecordRoleMapping>();
         CreateTableIfAbsent<EmailAccount>();
         CreateTableIfAbsent<Log>();
+
+        // Resources are looked up by language and lowercase name (see LocalizationService).
+        Execute.Sql("CREATE INDEX IF NOT EXISTS IX_LocaleStringResource_Language_Name ON LocaleStringResource (LanguageId, lower(ResourceName))");
     }
 
     public override void Down()

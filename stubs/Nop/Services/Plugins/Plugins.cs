@@ -26,17 +26,48 @@ public interface IMiscPlugin : IPlugin
 }
 
 /// <summary>
-/// Base class of plugins: nothing to configure, install, uninstall or update by default.
+/// Base class of plugins: nothing to configure. Installing, updating and uninstalling record the
+/// plugin's state in its descriptor's <see cref="PluginDescriptor.InstalledPlugins"/>.
 /// </summary>
 public abstract class BasePlugin : IPlugin
 {
+    /// <summary>
+    /// Gets or sets the plugin's descriptor; set by whoever creates the plugin (see
+    /// <see cref="PluginDescriptor.CreateInstance"/>). Without one nothing is recorded.
+    /// </summary>
+    public virtual PluginDescriptor PluginDescriptor { get; set; }
+
     public virtual string GetConfigurationPageUrl() => null;
 
-    public virtual Task InstallAsync() => Task.CompletedTask;
+    /// <summary>
+    /// Records the plugin as installed at its descriptor's version.
+    /// </summary>
+    public virtual Task InstallAsync()
+    {
+        PluginDescriptor?.InstalledPlugins?.SetInstalled(PluginDescriptor.SystemName, PluginDescriptor.Version);
 
-    public virtual Task UninstallAsync() => Task.CompletedTask;
+        return Task.CompletedTask;
+    }
 
-    public virtual Task UpdateAsync(string currentVersion, string targetVersion) => Task.CompletedTask;
+    /// <summary>
+    /// Records the plugin as no longer installed.
+    /// </summary>
+    public virtual Task UninstallAsync()
+    {
+        PluginDescriptor?.InstalledPlugins?.Remove(PluginDescriptor.SystemName);
+
+        return Task.CompletedTask;
+    }
+
+    /// <summary>
+    /// Records the plugin as installed at <paramref name="targetVersion"/>.
+    /// </summary>
+    public virtual Task UpdateAsync(string currentVersion, string targetVersion)
+    {
+        PluginDescriptor?.InstalledPlugins?.SetInstalled(PluginDescriptor.SystemName, targetVersion);
+
+        return Task.CompletedTask;
+    }
 }
 
 /// <summary>

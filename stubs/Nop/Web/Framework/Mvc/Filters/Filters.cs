@@ -1,5 +1,8 @@
 // Stand-in for nopCommerce's Nop.Web.Framework: the admin access and permission filter attributes.
+using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.Filters;
+using Microsoft.Extensions.DependencyInjection;
+using Nop.Services.Security;
 
 namespace Nop.Web.Framework.Mvc.Filters;
 
@@ -49,4 +52,24 @@ public class CheckPermissionAttribute : ActionFilterAttribute
     public CustomerPermissionAction Action { get; }
 
     public bool IgnoreFilter { get; }
+
+    /// <summary>
+    /// Asks the permission service; a refused request gets the access-denied result.
+    /// </summary>
+    public override async Task OnActionExecutionAsync(ActionExecutingContext context, ActionExecutionDelegate next)
+    {
+        var permissionService = context.HttpContext.RequestServices.GetRequiredService<IPermissionService>();
+        if (IgnoreFilter || await permissionService.AuthorizeAsync(PermissionSystemName))
+        {
+            await next();
+            return;
+        }
+
+        context.Result = new ContentResult
+        {
+            StatusCode = 403,
+            ContentType = "text/html; charset=utf-8",
+            Content = $"<h1>Access denied</h1><p>You do not have the permission \"{PermissionSystemName}\".</p><p><a href=\"/Admin\">Back to /Admin</a></p>"
+        };
+    }
 }

@@ -24,3 +24,29 @@ public class NopResourceDisplayNameAttribute : DisplayNameAttribute
 public class NoTrimAttribute : Attribute
 {
 }
+
+/// <summary>
+/// Gives a property marked with <see cref="NopResourceDisplayNameAttribute"/> the locale string of its key as display name.
+/// </summary>
+public class NopResourceDisplayNameMetadataProvider : Microsoft.AspNetCore.Mvc.ModelBinding.Metadata.IDisplayMetadataProvider
+{
+    private readonly Microsoft.AspNetCore.Http.IHttpContextAccessor _httpContextAccessor;
+
+    public NopResourceDisplayNameMetadataProvider(Microsoft.AspNetCore.Http.IHttpContextAccessor httpContextAccessor)
+    {
+        _httpContextAccessor = httpContextAccessor;
+    }
+
+    public void CreateDisplayMetadata(Microsoft.AspNetCore.Mvc.ModelBinding.Metadata.DisplayMetadataProviderContext context)
+    {
+        if (context.Attributes.OfType<NopResourceDisplayNameAttribute>().FirstOrDefault() is not { } attribute)
+            return;
+
+        context.DisplayMetadata.DisplayName = () =>
+        {
+            var services = _httpContextAccessor.HttpContext?.RequestServices;
+            var localizationService = services?.GetService(typeof(Nop.Services.Localization.ILocalizationService)) as Nop.Services.Localization.ILocalizationService;
+            return localizationService?.GetResourceAsync(attribute.ResourceKey).GetAwaiter().GetResult() ?? attribute.ResourceKey;
+        };
+    }
+}
