@@ -57,7 +57,13 @@ public class NopHost
         var assemblies = _plugins.Select(plugin => plugin.Assembly).ToList();
 
         var mvc = services.AddControllersWithViews(options =>
-            options.ModelMetadataDetailsProviders.Add(new NopResourceDisplayNameMetadataProvider(httpContextAccessor)));
+            {
+                options.ModelMetadataDetailsProviders.Add(new NopResourceDisplayNameMetadataProvider(httpContextAccessor));
+                // Only the validators decide what is required, not the nullability of a model's properties.
+                options.SuppressImplicitRequiredAttributeForNonNullableReferenceTypes = true;
+            })
+            // JSON keeps the models' property names (Data, RecordsTotal, ...), as nopCommerce answers its grids.
+            .AddJsonOptions(options => options.JsonSerializerOptions.PropertyNamingPolicy = null);
         foreach (var assembly in assemblies)
             mvc.AddApplicationPart(assembly);
         mvc.AddRazorRuntimeCompilation(options =>
