@@ -12,14 +12,16 @@ public class InstagramAccountService : IInstagramAccountService
     #region Fields
 
     private readonly IRepository<SocialAccount> _accountRepository;
+    private readonly IRepository<SocialToken> _tokenRepository;
 
     #endregion
 
     #region Ctor
 
-    public InstagramAccountService(IRepository<SocialAccount> accountRepository)
+    public InstagramAccountService(IRepository<SocialAccount> accountRepository, IRepository<SocialToken> tokenRepository)
     {
         _accountRepository = accountRepository;
+        _tokenRepository = tokenRepository;
     }
 
     #endregion
@@ -126,12 +128,13 @@ public class InstagramAccountService : IInstagramAccountService
     }
 
     /// <summary>
-    /// Deletes an account.
+    /// Deletes an account and its tokens.
     /// </summary>
     public async Task DeleteAccountAsync(SocialAccount account)
     {
         ArgumentNullException.ThrowIfNull(account);
 
+        await _tokenRepository.DeleteAsync(token => token.SocialAccountId == account.Id);
         await _accountRepository.DeleteAsync(account);
     }
 
