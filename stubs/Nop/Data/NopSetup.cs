@@ -7,6 +7,7 @@ using Nop.Core.Domain.Stores;
 using Nop.Core.Infrastructure;
 using Nop.Data.Migrations;
 using Nop.Services.Configuration;
+using Nop.Services.Localization;
 using Nop.Services.Security;
 
 namespace Nop.Data;
@@ -18,7 +19,7 @@ public static class NopSetup
     /// <summary>
     /// Creates the host's missing tables and, on a database without a store, seeds one store (at
     /// <see cref="NopStandInOptions.StoreUrl"/>), the languages en-US and es-MX, one email account
-    /// (the default one) and the encryption key.
+    /// (the default one), the encryption key and the host's strings the plugin shows.
     /// </summary>
     /// <param name="services">Services registered by AddNopStandIn.</param>
     public static async Task EnsureDatabaseAsync(IServiceProvider services)
@@ -55,5 +56,12 @@ public static class NopSetup
         var settingService = provider.GetRequiredService<ISettingService>();
         await settingService.SaveSettingAsync(new EmailAccountSettings { DefaultEmailAccountId = emailAccount.Id });
         await settingService.SaveSettingAsync(new SecuritySettings { EncryptionKey = Convert.ToHexString(RandomNumberGenerator.GetBytes(32)) });
+
+        // The host's own strings that the plugin shows.
+        var localizationService = provider.GetRequiredService<ILocalizationService>();
+        await localizationService.AddOrUpdateLocaleResourceAsync(new Dictionary<string, string>
+            { ["Admin.Common.All"] = "All", ["Admin.Plugins.Saved"] = "The plugin settings have been saved." }, english.Id);
+        await localizationService.AddOrUpdateLocaleResourceAsync(new Dictionary<string, string>
+            { ["Admin.Common.All"] = "Todos", ["Admin.Plugins.Saved"] = "La configuración del plugin se ha guardado." }, spanish.Id);
     }
 }
