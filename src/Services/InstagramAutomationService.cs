@@ -345,7 +345,9 @@ namespace Nop.Plugin.Misc.InstagramAutomation.Services
                 TraceId = traceId,
                 KeywordId = conversation.KeywordId,
                 SocialAccountId = account.Id,
-                ConversationId = conversation.Id,
+                // A terminal step completes the conversation below, so like a closing message it is
+                // queued with ConversationId 0, or the send-time check would supersede it.
+                ConversationId = step.IsTerminal ? 0 : conversation.Id,
                 CreatedOnUtc = DateTime.UtcNow,
                 StoreId = storeId
             };
