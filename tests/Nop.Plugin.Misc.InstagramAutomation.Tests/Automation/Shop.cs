@@ -86,31 +86,7 @@ public sealed class Shop : IDisposable
     /// <summary>
     /// Posts the first form of <paramref name="page"/> as shown, with <paramref name="fields"/> changed.
     /// </summary>
-    public async Task SubmitAsync(string page, Dictionary<string, string> fields)
-    {
-        var form = Regex.Match(await Client.GetStringAsync(page), "<form[^>]*>.*?</form>", RegexOptions.Singleline).Value;
-        string Attribute(string tag, string name) => WebUtility.HtmlDecode(Regex.Match(tag, $" {name}=\"([^\"]*)\"").Groups[1].Value);
-        var values = new Dictionary<string, string>();
-        foreach (var input in Regex.Matches(form, "<input[^>]*>").Select(match => match.Value).Where(input => Attribute(input, "name") is not ("" or "__Invariant")))
-        {
-            if (Attribute(input, "type") == "checkbox")
-                values[Attribute(input, "name")] = input.Contains("checked=") ? "true" : "false";
-            else
-                values.TryAdd(Attribute(input, "name"), Attribute(input, "value"));
-        }
-        foreach (Match select in Regex.Matches(form, "<select[^>]* name=\"([^\"]+)\"[^>]*>(.*?)</select>", RegexOptions.Singleline))
-        {
-            var selected = Regex.Match(select.Groups[2].Value, "<option selected=\"selected\" value=\"([^\"]*)\"");
-            values[select.Groups[1].Value] = (selected.Success ? selected : Regex.Match(select.Groups[2].Value, "value=\"([^\"]*)\"")).Groups[1].Value;
-        }
-        foreach (Match area in Regex.Matches(form, "<textarea[^>]* name=\"([^\"]+)\"[^>]*>\n?(.*?)</textarea>", RegexOptions.Singleline))
-            values[area.Groups[1].Value] = WebUtility.HtmlDecode(area.Groups[2].Value);
-        foreach (var (name, value) in fields)
-            values[name] = value;
-        var action = Attribute(Regex.Match(form, "<form[^>]*>").Value, "action");
-        using var response = await Client.PostAsync(action == "" ? page : action, new FormUrlEncodedContent(values));
-        response.EnsureSuccessStatusCode();
-    }
+    public Task SubmitAsync(string page, Dictionary<string, string> fields) => Screens.Screen.SubmitAsync(Client, page, fields, button: null);
 
     public static string Sign(string body, string secret = Secret) =>
         "sha256=" + Convert.ToHexStringLower(HMACSHA256.HashData(Encoding.UTF8.GetBytes(secret), Encoding.UTF8.GetBytes(body)));

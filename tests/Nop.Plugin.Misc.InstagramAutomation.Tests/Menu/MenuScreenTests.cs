@@ -1,5 +1,4 @@
 using System.Net;
-using System.Security.Cryptography;
 using System.Text;
 using System.Text.Json;
 using Microsoft.Extensions.DependencyInjection;
@@ -54,9 +53,8 @@ public class MenuScreenTests : IDisposable
 
         async Task<HttpStatusCode> PostWebhookAsync(string secret)
         {
-            var signature = Convert.ToHexString(HMACSHA256.HashData(Encoding.UTF8.GetBytes(secret), Encoding.UTF8.GetBytes(body))).ToLowerInvariant();
             var request = new HttpRequestMessage(HttpMethod.Post, "/Plugins/InstagramAutomation/webhook") { Content = new StringContent(body, Encoding.UTF8, "application/json") };
-            request.Headers.Add("X-Hub-Signature-256", "sha256=" + signature);
+            request.Headers.Add("X-Hub-Signature-256", Automation.Shop.Sign(body, secret));
             return (await _client.SendAsync(request)).StatusCode;
         }
 

@@ -43,10 +43,16 @@ public sealed class Screen : IDisposable
     /// Opens a page, changes some fields of its form number <paramref name="formIndex"/> (a null value removes the
     /// field, as an unticked checkbox) and submits it with <paramref name="button"/>; answers the page shown after.
     /// </summary>
-    public async Task<(string Url, string Html)> SubmitAsync(string url, IDictionary<string, string> changes,
+    public Task<(string Url, string Html)> SubmitAsync(string url, IDictionary<string, string> changes,
+        string button = "save", int formIndex = 0) => SubmitAsync(Client, url, changes, button, formIndex);
+
+    /// <inheritdoc cref="SubmitAsync(string, IDictionary{string, string}, string, int)"/>
+    public static async Task<(string Url, string Html)> SubmitAsync(HttpClient client, string url, IDictionary<string, string> changes,
         string button = "save", int formIndex = 0)
     {
-        var page = await OpenAsync(url);
+        var opened = await client.GetAsync(url);
+        var page = await opened.Content.ReadAsStringAsync();
+        Assert.True(opened.StatusCode == HttpStatusCode.OK, $"GET {url}: {(int)opened.StatusCode} {page[..Math.Min(page.Length, 2000)]}");
         var form = Regex.Matches(page, "<form\\b([^>]*)>(.*?)</form>", RegexOptions.Singleline)
             .Where(match => match.Groups[1].Value.Contains("method=\"post\""))
             .ElementAt(formIndex);
@@ -62,7 +68,7 @@ public sealed class Screen : IDisposable
         if (button != null)
             fields.Add(new(button, string.Empty));
 
-        var response = await Client.PostAsync(action.Success ? WebUtility.HtmlDecode(action.Groups[1].Value) : url, new FormUrlEncodedContent(fields));
+        var response = await client.PostAsync(action.Success ? WebUtility.HtmlDecode(action.Groups[1].Value) : url, new FormUrlEncodedContent(fields));
         var html = await response.Content.ReadAsStringAsync();
         Assert.True(response.StatusCode == HttpStatusCode.OK, $"POST {url}: {(int)response.StatusCode} {html[..Math.Min(html.Length, 2000)]}");
         return (response.RequestMessage!.RequestUri!.PathAndQuery, html);
