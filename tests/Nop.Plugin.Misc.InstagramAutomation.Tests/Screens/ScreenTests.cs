@@ -165,6 +165,16 @@ public class ScreenTests
             Fields("Keyword", "price", "PublicReplyVariants", "See DMs", "ResponseModeId", "3", "DmFlowJson", applied.Get("flowJson").GetString()));
         Assert.Equal(Flow, Assert.Single(await Rows<InstagramKeyword>(screen)).DmFlowJson);
 
+        // The recipe gallery offers the multi-step examples as guided conversations, and the single DMs with a public reply.
+        async Task<string[]> RecipesAsync(string mode) => (await screen.PostJsonAsync("/Admin/InstagramKeyword/Create", "/Admin/InstagramKeyword/Recipes",
+            Fields("responseModeId", mode))).Get("recipes").EnumerateArray().Select(recipe => recipe.Get("name").GetString()).ToArray();
+        string[] single = [InstagramAutomationDefaults.ExampleCloseSaleTemplateNameEn, InstagramAutomationDefaults.ExampleUrgencyPromoTemplateNameEn];
+        Assert.Equal(InstagramAutomationDefaults.SeededTemplateNamesEnglish.Except(single).Order(), (await RecipesAsync("3")).Order());
+        Assert.Equal(single, (await RecipesAsync("2")).Order());
+        var leadMagnet = (await Rows<InstagramFlowTemplate>(screen)).Single(template => template.Name == InstagramAutomationDefaults.ExampleLeadMagnetTemplateNameEn);
+        applied = await screen.PostJsonAsync("/Admin/InstagramKeyword/Create", "/Admin/InstagramFlowTemplate/GetFlowJson", Fields("id", $"{leadMagnet.Id}", "responseModeId", "3"));
+        Assert.Contains("LEAD_YES", applied.Get("flowJson").GetString());
+
         await screen.PostFormAsync(list, "/Admin/InstagramFlowTemplate/Delete", Fields("id", $"{id}"));
         Assert.Equal(18, (await Rows<InstagramFlowTemplate>(screen)).Count);
     }
