@@ -247,7 +247,7 @@ public class InstagramPendingReplyService : IInstagramPendingReplyService
         var failedId = (int)PendingReplyStatus.Failed;
 
         return await _pendingReplyRepository.DeleteAsync(
-            reply => reply.StoreId == storeId && reply.StatusId == failedId);
+            reply => (storeId == 0 || reply.StoreId == storeId) && reply.StatusId == failedId);
     }
 
     /// <inheritdoc />

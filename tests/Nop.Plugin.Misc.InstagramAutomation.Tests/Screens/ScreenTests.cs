@@ -219,9 +219,10 @@ public class ScreenTests
         foreach (var (user, status) in new[] { ("alice", PendingReplyStatus.Pending), ("bob", PendingReplyStatus.Pending), ("carol", PendingReplyStatus.Failed), ("dave", PendingReplyStatus.Pending), ("erin", PendingReplyStatus.Failed) })
         {
             replies.Add(await InsertAsync(screen, new InstagramPendingReply
-                { SocialAccountId = account.Id, FromUser = user, PublicReplyText = "Thanks " + user, StatusId = (int)status, CreatedOnUtc = DateTime.UtcNow }));
+                { SocialAccountId = account.Id, StoreId = 1, FromUser = user, PublicReplyText = "Thanks " + user, StatusId = (int)status, CreatedOnUtc = DateTime.UtcNow }));
         }
 
+        // Stored under the store that processed them, while a single-store shop's scope is 0 (every store).
         const string list = "/Admin/InstagramApprovalQueue/List";
         Assert.Equal(3, (await screen.PostJsonAsync(list, list, Fields("SearchStatusId", "1"))).Get("RecordsTotal").GetInt32());
         Shows(await screen.OpenAsync($"/Admin/InstagramApprovalQueue/Details/{replies[0].Id}"), "Thanks alice");
