@@ -646,11 +646,12 @@ public partial class InstagramAutomationPlugin : BasePlugin, IMiscPlugin
         // es-MX overrides for the existing storefront. Every other es-* culture
         // and every other store language keeps the en-US text above.
         var languages = _languageService.GetAllLanguages();
-        // The match is an exact, case-sensitive comparison with "mx" on UniqueSeoCode. A language
-        // stored as "MX", or any other Spanish culture code, is not picked up and keeps the
-        // English texts. Only the first matching language receives the Spanish texts. The
-        // null-conditional covers a null language list, which then counts as no match.
-        var spanishMx = languages?.FirstOrDefault(language => language.UniqueSeoCode == "mx");
+        // The match is an exact, case-sensitive comparison with "mx" on UniqueSeoCode, or with
+        // "es-MX" on the culture, whatever its SEO code. A language stored as "MX", or any other
+        // Spanish culture code, is not picked up and keeps the English texts. Only the first
+        // matching language receives the Spanish texts. The null-conditional covers a null
+        // language list, which then counts as no match.
+        var spanishMx = languages?.FirstOrDefault(language => language.UniqueSeoCode == "mx" || language.LanguageCulture == "es-MX");
 
         // A lifted comparison on a null language gives false, so no match skips the block. A
         // language with Id 0 is also skipped. That keeps an unsaved or empty language record from

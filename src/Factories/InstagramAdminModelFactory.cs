@@ -524,7 +524,8 @@ public class InstagramAdminModelFactory
             // element. Step contents are not validated. A root that is not an object, or malformed
             // JSON, yields false instead of throwing.
             using var document = JsonDocument.Parse(flowJson);
-            return document.RootElement.TryGetProperty("steps", out var steps)
+            return document.RootElement.ValueKind == JsonValueKind.Object
+                && document.RootElement.TryGetProperty("steps", out var steps)
                 && steps.ValueKind == JsonValueKind.Array
                 && steps.GetArrayLength() > 0;
         }
@@ -991,11 +992,12 @@ public class InstagramAdminModelFactory
     private async Task<string> ResolveFindingMessageAsync(FlowValidationError finding)
     {
         // Each finding code maps to its own resource key. When that resource resolves to an empty
-        // string, the generic summary text is used instead, so the reason is never blank because a
-        // specific message is missing.
-        var message = await _localizationService.GetResourceAsync(FlowValidationLocalizer.ResourceKey(finding.Code));
+        // string or to the key itself, the generic summary text is used instead, so the reason is
+        // never blank or a raw key because a specific message is missing.
+        var key = FlowValidationLocalizer.ResourceKey(finding.Code);
+        var message = await _localizationService.GetResourceAsync(key);
 
-        return string.IsNullOrEmpty(message)
+        return string.IsNullOrEmpty(message) || message == key
             ? await _localizationService.GetResourceAsync(FlowValidationLocalizer.SummaryKey)
             : message;
     }

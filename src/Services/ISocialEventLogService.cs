@@ -37,9 +37,10 @@ public interface ISocialEventLogService
         int pageSize = int.MaxValue);
 
     /// <summary>
-    /// Deletes entries older than the retention days and returns the count.
+    /// Deletes entries older than the retention days and returns the count. A store id of zero
+    /// purges every store's entries unless <paramref name="storeEntriesOnly"/> is set.
     /// </summary>
-    Task<int> PurgeOldEntriesAsync(int storeId, int retentionDays);
+    Task<int> PurgeOldEntriesAsync(int storeId, int retentionDays, bool storeEntriesOnly = false);
 
     /// <summary>
     /// A store id of zero does not limit deletion to one store.

@@ -1081,8 +1081,16 @@ namespace Nop.Plugin.Misc.InstagramAutomation.Services
             if (!string.IsNullOrWhiteSpace(dmBody) || (quickReplies is { Count: > 0 }))
             {
                 // The public comment reply above is already sent when this runs; if the DM throws,
-                // the retry path resends the whole row, the public reply included.
-                await DeliverDirectMessageAsync(storeId, settings, account, reply, dmBody, quickReplies, accessToken, version);
+                // the row keeps no public reply, so the retry path resends the DM alone.
+                try
+                {
+                    await DeliverDirectMessageAsync(storeId, settings, account, reply, dmBody, quickReplies, accessToken, version);
+                }
+                catch
+                {
+                    reply.PublicReplyText = null;
+                    throw;
+                }
                 // Sends are recorded only after delivery returns, so a failed delivery neither
                 // uses the hourly quota nor starts the recipient's cooldown.
                 await _rateLimiter.RecordSendAsync(account.Id);

@@ -185,7 +185,7 @@ public class InstagramConversationPollerService : IInstagramConversationPoller
                 continue;
 
             //already handled by a previous sweep or by the time-bounded backfill floor.
-            if (message.CreatedTimeUtc <= sinceUtc)
+            if (message.CreatedTimeUtc < sinceUtc)
                 continue;
 
             //an inbound message without an id cannot be deduplicated and would duplicate on every sweep.
@@ -221,8 +221,8 @@ public class InstagramConversationPollerService : IInstagramConversationPoller
         }
 
         // Saved even when nothing was ingested; the next lower bound becomes the newest message
-        // time seen, so a message with that exact timestamp is excluded by the strict comparison
-        // above.
+        // time seen. A message with that exact timestamp is looked at again, and the event-id
+        // check above skips the one already ingested.
         conversation.LastPolledOnUtc = maxCreatedUtc;
         await _conversationService.UpdateConversationAsync(conversation);
 

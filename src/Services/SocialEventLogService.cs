@@ -92,7 +92,7 @@ public class SocialEventLogService : ISocialEventLogService
         return await query.ToPagedListAsync(pageIndex, pageSize);
     }
 
-    public async Task<int> PurgeOldEntriesAsync(int storeId, int retentionDays)
+    public async Task<int> PurgeOldEntriesAsync(int storeId, int retentionDays, bool storeEntriesOnly = false)
     {
         // A zero or negative retention deletes nothing rather than everything.
         if (retentionDays <= 0)
@@ -100,9 +100,9 @@ public class SocialEventLogService : ISocialEventLogService
 
         var threshold = DateTime.UtcNow.AddDays(-retentionDays);
 
-        // A storeId of 0 or less purges old entries for all stores.
+        // A storeId of 0 or less purges old entries for all stores, unless only its own are asked.
         return await _logRepository.DeleteAsync(
-            entry => entry.CreatedOnUtc < threshold && (storeId <= 0 || entry.StoreId == storeId));
+            entry => entry.CreatedOnUtc < threshold && (storeId <= 0 && !storeEntriesOnly || entry.StoreId == storeId));
     }
 
     public async Task<int> DeleteByIdsAsync(IEnumerable<int> ids, int storeId = 0)

@@ -619,9 +619,8 @@ public class InstagramKeywordController : BasePluginController
         var language = await _workContext.GetWorkingLanguageAsync();
         var languageId = language.Id;
 
-        // Lead-magnet flows are tried in Spanish-then-English name order, whatever the admin's
-        // language.
-        var flowJson = await ResolveLeadMagnetFlowJsonAsync(storeId);
+        // The lead-magnet flow in the admin's language is tried first, then the other one.
+        var flowJson = await ResolveLeadMagnetFlowJsonAsync(storeId, language);
 
         var variants = SplitDistinctLines(await _localizationService.GetResourceAsync(
             "Plugins.Misc.InstagramAutomation.Keyword.Example.Variants", languageId, defaultValue: ""));
@@ -668,13 +667,19 @@ public class InstagramKeywordController : BasePluginController
         return RedirectToAction("Edit", new { id = example.Id });
     }
 
-    private async Task<string> ResolveLeadMagnetFlowJsonAsync(int storeId)
+    private async Task<string> ResolveLeadMagnetFlowJsonAsync(int storeId, Language language)
     {
+        // The admin counts as Spanish by the same rule as the recipe gallery.
+        var adminIsSpanish = (language.LanguageCulture ?? string.Empty).StartsWith("es", StringComparison.OrdinalIgnoreCase)
+            || string.Equals(language.UniqueSeoCode, "mx", StringComparison.OrdinalIgnoreCase)
+            || string.Equals(language.UniqueSeoCode, "es", StringComparison.OrdinalIgnoreCase);
         var names = new[]
         {
             InstagramAutomationDefaults.ExampleLeadMagnetTemplateNameEs,
             InstagramAutomationDefaults.ExampleLeadMagnetTemplateNameEn
         };
+        if (!adminIsSpanish)
+            Array.Reverse(names);
 
         var templates = await _flowTemplateService.GetActiveTemplatesAsync(storeId);
         foreach (var name in names)

@@ -38,10 +38,11 @@ public static class FlowValidationLocalizer
         if (firstError == null)
             return localizationService.GetResourceAsync(SummaryKey).Result;
 
-        var message = localizationService.GetResourceAsync(ResourceKey(firstError.Code)).Result;
-        // An empty result means no translation was found for that code, so the generic summary is
-        // used instead.
-        if (!string.IsNullOrEmpty(message))
+        var key = ResourceKey(firstError.Code);
+        var message = localizationService.GetResourceAsync(key).Result;
+        // An empty result, or the key itself, means no translation was found for that code, so the
+        // generic summary is used instead.
+        if (!string.IsNullOrEmpty(message) && message != key)
             return message;
 
         return localizationService.GetResourceAsync(SummaryKey).Result;

@@ -25,7 +25,7 @@ public class InstagramAutomationRunner : IInstagramAutomationRunner {
 	private async Task ExpireConversationsAsync(int storeId) { try { await _automationService.ExpireConversationsAsync(storeId); } catch (Exception exception) { await LogStepErrorAsync(storeId, STEP_EXPIRE_CONVERSATIONS, exception); } }
 	private async Task NotifyDigestAsync(int storeId) { try { await _notificationDispatcher.DispatchDigestAsync(storeId); } catch (Exception exception) { await LogStepErrorAsync(storeId, STEP_NOTIFY_DIGEST, exception); } }
 	private async Task NotifyTelegramAsync(int storeId) { try { await _notificationDispatcher.DispatchCriticalTelegramAlertAsync(storeId); } catch (Exception exception) { await LogStepErrorAsync(storeId, STEP_NOTIFY_TELEGRAM, exception); } }
-	private async Task PurgeOldLogsAsync(int storeId, int retentionDays) { try { await _eventLogService.PurgeOldEntriesAsync(storeId, retentionDays); } catch (Exception exception) { await LogStepErrorAsync(storeId, STEP_PURGE_LOGS, exception); } }
+	private async Task PurgeOldLogsAsync(int storeId, int retentionDays) { try { await _eventLogService.PurgeOldEntriesAsync(storeId, retentionDays, storeEntriesOnly: true); } catch (Exception exception) { await LogStepErrorAsync(storeId, STEP_PURGE_LOGS, exception); } }
 	/// <summary>
 	/// Returns false only when the master switch is off, in which case no step runs, log purging
 	/// included. Steps run in this order: polling fills events before processing, and processing
@@ -41,7 +41,8 @@ public class InstagramAutomationRunner : IInstagramAutomationRunner {
 		if (settings.StepExpireConversationsEnabled) { await ExpireConversationsAsync(storeId); }
 		if (settings.StepNotifyDigestEnabled) { await NotifyDigestAsync(storeId); }
 		if (settings.StepNotifyTelegramEnabled) { await NotifyTelegramAsync(storeId); }
-		// Log purging has no switch of its own and runs whenever the master switch is on.
+		// Log purging has no switch of its own and runs whenever the master switch is on; each
+		// scope purges only its own entries, by its own retention.
 		await PurgeOldLogsAsync(storeId, settings.EventLogRetentionDays);
 		return true;
 	}

@@ -10,6 +10,7 @@ using Nop.Plugin.Misc.InstagramAutomation.Domain;
 using Nop.Plugin.Misc.InstagramAutomation.Services.Flows;
 using Nop.Plugin.Misc.InstagramAutomation.Tests.Host;
 using Nop.Plugin.Misc.InstagramAutomation.Tests.Outside;
+using Nop.Services.Configuration;
 using Nop.Services.Localization;
 using Xunit;
 
@@ -23,9 +24,12 @@ public class AutomationJobTests
     private static string Text(JsonNode node, string name) => (string)node[name];
 
     [Fact]
-    public async Task Job1_ASignedMatchingComment_GetsThePublicReplyAndAPrivateReplyOnTheScheduledRun_OnceAndOnlyIfItMatches()
+    public async Task Job1_ASignedMatchingComment_GetsThePublicReplyAndAPrivateReplyOnTheScheduledRun_OnceAndOnlyIfItMatches_EvenWhenTheDmIsRetried()
     {
         using var shop = await Shop.OpenAsync(Shop.SimpleKeyword());
+        // Another account's token: the comment reply goes out, the DM from this account is refused.
+        await StandIns.PostAsync(shop.Graph, "/_stub/accounts", new { id = "17841400000000002", username = "other.shop", platform = "instagram", access_token = "IG-TOKEN-2" });
+        await shop.SaveTokenAsync("IG-TOKEN-2");
         var comment = JsonSerializer.Serialize(Shop.Comment("C1", "What is the PRICE?", "U1"));
 
         Assert.Equal(HttpStatusCode.OK, await shop.WebhookAsync(comment));
@@ -36,6 +40,10 @@ public class AutomationJobTests
         await HostFactory.PostWithTokenAsync(shop.Client, "/Admin", toggle);
         for (var wait = 0; wait < 100 && (await shop.RowsAsync<ScheduleTask>()).Single().LastSuccessUtc == null; wait++)
             await Task.Delay(200);
+        Assert.Equal(PendingReplyStatus.Retrying, Assert.Single(await shop.RowsAsync<InstagramPendingReply>()).Status);
+        await shop.SaveTokenAsync("IG-TOKEN-1");
+        await shop.ChangeAsync<InstagramPendingReply>(_ => true, row => row.NextRetryAtUtc = DateTime.UtcNow.AddMinutes(-1));
+        await shop.RunAsync();
 
         var reply = Assert.Single(await shop.SentAsync("replies"));
         Assert.Equal(("C1", "Sent you a DM!"), (Text(reply, "comment_id"), Text(reply, "message")));
@@ -166,7 +174,7 @@ public class AutomationJobTests
     }
 
     [Fact]
-    public async Task Job5_TokenRefreshReaskClosingExpiryAndDigest_HappenOnRunsWhenDue_AndNothingWithTheMasterSwitchOff()
+    public async Task Job5_TokenRefreshReaskClosingExpiryDigestAndLogPurge_HappenOnRunsWhenDue_AndNothingWithTheMasterSwitchOff()
     {
         static string At(double hours) => DateTime.UtcNow.AddHours(hours).ToString("HH:mm");
         using var shop = await Shop.OpenAsync(Shop.FlowKeyword(autoApprove: false), new()
@@ -211,5 +219,18 @@ public class AutomationJobTests
 
         Assert.Equal(2, Mails());
         Assert.Equal([ConversationStatus.Completed, ConversationStatus.Expired], (await shop.RowsAsync<SocialConversation>()).Select(conversation => conversation.Status));
+
+        // Each scope purges its own old log entries by its own retention: store 1 keeps them 60 days, the shared scope 30.
+        await shop.Factory.WithServicesAsync(async services =>
+        {
+            await services.GetRequiredService<ISettingService>().SaveSettingAsync(new InstagramAutomationSettings { EventLogRetentionDays = 60 }, settings => settings.EventLogRetentionDays, storeId: 1);
+            return true;
+        });
+        await shop.ChangeAsync<SocialEventLog>(_ => true, entry => entry.CreatedOnUtc = DateTime.UtcNow.AddDays(-40));
+        Assert.Equal([0, 1], (await shop.RowsAsync<SocialEventLog>()).Select(entry => entry.StoreId).Distinct().Order());
+        await shop.RunAsync();
+        var old = (await shop.RowsAsync<SocialEventLog>()).Where(entry => entry.CreatedOnUtc < DateTime.UtcNow.AddDays(-1)).ToList();
+        Assert.NotEmpty(old);
+        Assert.All(old, entry => Assert.Equal(1, entry.StoreId));
     }
 }

@@ -16,6 +16,7 @@ public class InstallTests
     public async Task Install_stores_tables_settings_strings_permissions_task_and_templates()
     {
         using var host = await LifecycleHost.CreateAsync();
+        host.Execute("UPDATE Language SET UniqueSeoCode = 'es' WHERE LanguageCulture = 'es-MX'"); // Mexican Spanish under the plain Spanish code
 
         await host.InstallAsync();
 

@@ -116,7 +116,7 @@ public class ScreenTests
     }
 
     [Fact]
-    public async Task Keywords_OneWithAFlowIsCreated_TheTrialRefusesASecond_TestedEditedAndDeleted()
+    public async Task Keywords_OneWithAFlowIsCreated_TheTrialRefusesASecond_TestedEditedAndDeleted_ThenAnExampleInTheAdminsLanguage()
     {
         using var screen = new Screen();
 
@@ -137,11 +137,27 @@ public class ScreenTests
 
         await screen.SubmitAsync(url, Fields("DisplayOrder", "7"));
         Assert.Equal(7, Assert.Single(await Rows<InstagramKeyword>(screen)).DisplayOrder);
+        // A stored flow whose root is not an object still opens and lists.
+        await screen.Services(async services =>
+        {
+            var repository = services.GetRequiredService<IRepository<InstagramKeyword>>();
+            var stored = repository.Table.Single();
+            stored.DmFlowJson = "[]";
+            await repository.UpdateAsync(stored);
+            return stored;
+        });
+        await screen.OpenAsync(url);
         var list = await screen.PostJsonAsync("/Admin/InstagramKeyword/List", "/Admin/InstagramKeyword/List");
         Assert.Equal("price", list.Get("Data")[0].Get("Keyword").GetString());
 
         Shows(await screen.PostFormAsync(url, "/Admin/InstagramKeyword/Delete", Fields("id", $"{keyword.Id}")), await screen.Text("Keyword.Deleted"));
         Assert.Empty(await Rows<InstagramKeyword>(screen));
+
+        // The English admin's example gets the English lead-magnet flow, like its public replies.
+        var account = await AddAccountAsync(screen);
+        await screen.PostFormAsync("/Admin/InstagramKeyword/List", "/Admin/InstagramKeyword/CreateExample", Fields("socialAccountId", $"{account.Id}", "postId", ""));
+        var leadMagnet = (await Rows<InstagramFlowTemplate>(screen)).Single(template => template.Name == InstagramAutomationDefaults.ExampleLeadMagnetTemplateNameEn);
+        Assert.Equal(leadMagnet.FlowJson, Assert.Single(await Rows<InstagramKeyword>(screen)).DmFlowJson);
     }
 
     [Fact]
