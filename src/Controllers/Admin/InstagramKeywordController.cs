@@ -549,11 +549,8 @@ public class InstagramKeywordController : BasePluginController
 
         var templates = await _flowTemplateService.GetActiveTemplatesAsync(storeId);
         var workingLanguage = await _workContext.GetWorkingLanguageAsync();
-        // The admin counts as Spanish if the culture starts with "es" or the SEO code is "mx" or
-        // "es"; every other language gets the English seeded deck.
-        var adminIsSpanish = (workingLanguage.LanguageCulture ?? string.Empty).StartsWith("es", StringComparison.OrdinalIgnoreCase)
-            || string.Equals(workingLanguage.UniqueSeoCode, "mx", StringComparison.OrdinalIgnoreCase)
-            || string.Equals(workingLanguage.UniqueSeoCode, "es", StringComparison.OrdinalIgnoreCase);
+        // Every language that is not Spanish gets the English seeded deck.
+        var adminIsSpanish = IsSpanish(workingLanguage);
 
         var recipes = templates
             .Where(template => template.ResponseModeId == responseModeId)
@@ -667,18 +664,24 @@ public class InstagramKeywordController : BasePluginController
         return RedirectToAction("Edit", new { id = example.Id });
     }
 
-    private async Task<string> ResolveLeadMagnetFlowJsonAsync(int storeId, Language language)
+    /// <summary>
+    /// The admin counts as Spanish if the culture starts with "es" or the SEO code is "mx" or "es".
+    /// </summary>
+    private static bool IsSpanish(Language language)
     {
-        // The admin counts as Spanish by the same rule as the recipe gallery.
-        var adminIsSpanish = (language.LanguageCulture ?? string.Empty).StartsWith("es", StringComparison.OrdinalIgnoreCase)
+        return (language.LanguageCulture ?? string.Empty).StartsWith("es", StringComparison.OrdinalIgnoreCase)
             || string.Equals(language.UniqueSeoCode, "mx", StringComparison.OrdinalIgnoreCase)
             || string.Equals(language.UniqueSeoCode, "es", StringComparison.OrdinalIgnoreCase);
+    }
+
+    private async Task<string> ResolveLeadMagnetFlowJsonAsync(int storeId, Language language)
+    {
         var names = new[]
         {
             InstagramAutomationDefaults.ExampleLeadMagnetTemplateNameEs,
             InstagramAutomationDefaults.ExampleLeadMagnetTemplateNameEn
         };
-        if (!adminIsSpanish)
+        if (!IsSpanish(language))
             Array.Reverse(names);
 
         var templates = await _flowTemplateService.GetActiveTemplatesAsync(storeId);
