@@ -105,8 +105,8 @@ public partial class InstagramAutomationPlugin : BasePlugin, IMiscPlugin
         // Each tuple holds, in order: the name (used as the identity key when reseeding), the
         // description, the flow, the response mode id and the business category id. The templates
         // named Close Sale and Urgency Promo are single messages (a public reply plus one DM), and all
-        // the others are guided conversations. Their builders are not in this file.
-        var examples = new[]
+        // the others are guided conversations.
+        var examples = new (string Name, string Description, FlowDefinition Flow, int ResponseModeId, int BusinessCategoryId)[]
         {
             (InstagramAutomationDefaults.ExampleWelcomeTemplateNameEn, "Editable example: greets the visitor, shares the business hours and delivers the terms and conditions. Replace the placeholder example.com URL with your own. Suggested trigger word: \"Hi\".", BuildWelcomeExampleFlow(spanish: false), (int)ResponseMode.GuidedFlow, (int)TemplateBusinessCategory.None),
             (InstagramAutomationDefaults.ExampleProductTemplateNameEn, "Editable example: hooks the visitor, invites them to follow the account and delivers the product information. Replace the placeholder example.com URL with your own. Suggested trigger word: \"Product\".", BuildProductDeliveryExampleFlow(spanish: false), (int)ResponseMode.GuidedFlow, (int)TemplateBusinessCategory.Sales),
@@ -133,8 +133,8 @@ public partial class InstagramAutomationPlugin : BasePlugin, IMiscPlugin
             // The search is by name, but the exact equality check below keeps only a template
             // whose name matches exactly. This matters if the search returns partial matches. The
             // zero store lets shared templates be found as well as store-specific ones, active or not.
-            var existing = (await _flowTemplateService.SearchTemplatesAsync(0, example.Item1, pageIndex: 0, pageSize: int.MaxValue))
-                .FirstOrDefault(template => template.Name == example.Item1);
+            var existing = (await _flowTemplateService.SearchTemplatesAsync(0, example.Name, pageIndex: 0, pageSize: int.MaxValue))
+                .FirstOrDefault(template => template.Name == example.Name);
 
             // An existing template is never rebuilt from the code below. This preserves any edits
             // a merchant made to its text, steps or URLs.
@@ -143,10 +143,10 @@ public partial class InstagramAutomationPlugin : BasePlugin, IMiscPlugin
                 // Only the response mode and category are brought in line with the values here.
                 // UpdatedOnUtc is touched only when one of them actually changed, so repeated runs
                 // do not cause needless writes.
-                if (existing.ResponseModeId != example.Item4 || existing.BusinessCategoryId != example.Item5)
+                if (existing.ResponseModeId != example.ResponseModeId || existing.BusinessCategoryId != example.BusinessCategoryId)
                 {
-                    existing.ResponseModeId = example.Item4;
-                    existing.BusinessCategoryId = example.Item5;
+                    existing.ResponseModeId = example.ResponseModeId;
+                    existing.BusinessCategoryId = example.BusinessCategoryId;
                     existing.UpdatedOnUtc = DateTime.UtcNow;
                     await _flowTemplateService.UpdateTemplateAsync(existing);
                 }
@@ -155,7 +155,7 @@ public partial class InstagramAutomationPlugin : BasePlugin, IMiscPlugin
                 continue;
             }
 
-            var flowJson = _flowDefinitionParser.Serialize(example.Item3);
+            var flowJson = _flowDefinitionParser.Serialize(example.Flow);
             // When serialization yields nothing, this example is skipped instead of storing an
             // empty flow. The remaining examples are still seeded.
             if (string.IsNullOrWhiteSpace(flowJson))
@@ -166,11 +166,11 @@ public partial class InstagramAutomationPlugin : BasePlugin, IMiscPlugin
             var now = DateTime.UtcNow;
             await _flowTemplateService.InsertTemplateAsync(new InstagramFlowTemplate
             {
-                Name = example.Item1,
-                Description = example.Item2,
+                Name = example.Name,
+                Description = example.Description,
                 FlowJson = flowJson,
-                ResponseModeId = example.Item4,
-                BusinessCategoryId = example.Item5,
+                ResponseModeId = example.ResponseModeId,
+                BusinessCategoryId = example.BusinessCategoryId,
                 Active = true,
                 StoreId = 0,
                 CreatedOnUtc = now,
