@@ -620,28 +620,28 @@ public partial class InstagramAutomationPlugin : BasePlugin, IMiscPlugin
         // in the dictionary above or in another class, the last call wins for every language. Keep
         // each key in one place, or the earlier text is silently replaced.
         await _localizationService.AddOrUpdateLocaleResourceAsync(
-            InstagramKeywordUxLocaleResources.Resources.ToDictionary(entry => entry.Key, entry => entry.Value.Item1));
+            InstagramKeywordTriggerTestLocaleResources.Resources.ToDictionary(entry => entry.Key, entry => entry.Value.Item1));
         // English pass for the next resource class. It follows the same Item1 rule and
         // duplicate-key rule as the calls above.
         await _localizationService.AddOrUpdateLocaleResourceAsync(
-            InstagramKeywordUx2LocaleResources.Resources.ToDictionary(entry => entry.Key, entry => entry.Value.Item1));
+            InstagramKeywordVariantsAndRecipesLocaleResources.Resources.ToDictionary(entry => entry.Key, entry => entry.Value.Item1));
         // English pass for the next resource class. It follows the same Item1 rule; a repeated key
         // inside this class throws here.
         await _localizationService.AddOrUpdateLocaleResourceAsync(
-            InstagramKeywordUx3LocaleResources.Resources.ToDictionary(entry => entry.Key, entry => entry.Value.Item1));
+            InstagramFlowEditorPaletteLocaleResources.Resources.ToDictionary(entry => entry.Key, entry => entry.Value.Item1));
         // English pass for the next resource class. It follows the same Item1 rule as the calls
         // above.
         await _localizationService.AddOrUpdateLocaleResourceAsync(
-            InstagramKeywordUx4LocaleResources.Resources.ToDictionary(entry => entry.Key, entry => entry.Value.Item1));
+            InstagramKeywordDesignerStatusLocaleResources.Resources.ToDictionary(entry => entry.Key, entry => entry.Value.Item1));
         // English pass for the next resource class. It follows the same Item1 rule as the calls
         // above.
         await _localizationService.AddOrUpdateLocaleResourceAsync(
-            InstagramKeywordUx5LocaleResources.Resources.ToDictionary(entry => entry.Key, entry => entry.Value.Item1));
+            InstagramKeywordWizardLocaleResources.Resources.ToDictionary(entry => entry.Key, entry => entry.Value.Item1));
         // English pass for the template gallery texts, and the last all-languages write. Every
         // English write must finish before the language-specific block below. An all-languages
         // call made after it would overwrite the Spanish texts.
         await _localizationService.AddOrUpdateLocaleResourceAsync(
-            InstagramTemplateGalleryLocaleResources.Resources.ToDictionary(entry => entry.Key, entry => entry.Value.Item1));
+            InstagramFlowTemplateModeAndCategoryLocaleResources.Resources.ToDictionary(entry => entry.Key, entry => entry.Value.Item1));
 
         // es-MX overrides for the existing storefront. Every other es-* culture
         // and every other store language keeps the en-US text above.
@@ -1255,28 +1255,28 @@ public partial class InstagramAutomationPlugin : BasePlugin, IMiscPlugin
             // Spanish pass for the next resource class, es-MX only. It follows the same Item2 and
             // ordering rules as the call above.
             await _localizationService.AddOrUpdateLocaleResourceAsync(
-                InstagramKeywordUxLocaleResources.Resources.ToDictionary(entry => entry.Key, entry => entry.Value.Item2), spanishMx.Id);
+                InstagramKeywordTriggerTestLocaleResources.Resources.ToDictionary(entry => entry.Key, entry => entry.Value.Item2), spanishMx.Id);
             // Spanish pass for the next resource class, es-MX only. It follows the same Item2 and
             // ordering rules.
             await _localizationService.AddOrUpdateLocaleResourceAsync(
-                InstagramKeywordUx2LocaleResources.Resources.ToDictionary(entry => entry.Key, entry => entry.Value.Item2), spanishMx.Id);
+                InstagramKeywordVariantsAndRecipesLocaleResources.Resources.ToDictionary(entry => entry.Key, entry => entry.Value.Item2), spanishMx.Id);
             // Spanish pass for the next resource class, es-MX only. It follows the same Item2 and
             // ordering rules.
             await _localizationService.AddOrUpdateLocaleResourceAsync(
-                InstagramKeywordUx3LocaleResources.Resources.ToDictionary(entry => entry.Key, entry => entry.Value.Item2), spanishMx.Id);
+                InstagramFlowEditorPaletteLocaleResources.Resources.ToDictionary(entry => entry.Key, entry => entry.Value.Item2), spanishMx.Id);
             // Spanish pass for the next resource class, es-MX only. It follows the same Item2 and
             // ordering rules.
             await _localizationService.AddOrUpdateLocaleResourceAsync(
-                InstagramKeywordUx4LocaleResources.Resources.ToDictionary(entry => entry.Key, entry => entry.Value.Item2), spanishMx.Id);
+                InstagramKeywordDesignerStatusLocaleResources.Resources.ToDictionary(entry => entry.Key, entry => entry.Value.Item2), spanishMx.Id);
             // Spanish pass for the next resource class, es-MX only. It follows the same Item2 and
             // ordering rules.
             await _localizationService.AddOrUpdateLocaleResourceAsync(
-                InstagramKeywordUx5LocaleResources.Resources.ToDictionary(entry => entry.Key, entry => entry.Value.Item2), spanishMx.Id);
+                InstagramKeywordWizardLocaleResources.Resources.ToDictionary(entry => entry.Key, entry => entry.Value.Item2), spanishMx.Id);
             // Spanish pass for the template gallery texts and the last write of the method. Any
             // later write for these keys, whether for all languages or for es-MX, would replace
             // these values.
             await _localizationService.AddOrUpdateLocaleResourceAsync(
-                InstagramTemplateGalleryLocaleResources.Resources.ToDictionary(entry => entry.Key, entry => entry.Value.Item2), spanishMx.Id);
+                InstagramFlowTemplateModeAndCategoryLocaleResources.Resources.ToDictionary(entry => entry.Key, entry => entry.Value.Item2), spanishMx.Id);
         }
     }
 }

@@ -4,7 +4,7 @@ namespace Nop.Plugin.Misc.InstagramAutomation.Localization;
 
 /// <summary>
 /// English and Spanish texts for the template gallery, its categories and its step detail view.
-/// Migration 0017 seeds them, and migration 0018 can reuse entries from here by name.
+/// Migration 0017 seeds them.
 /// </summary>
 public static class InstagramTemplateGalleryLocaleResources
 {

@@ -269,11 +269,11 @@ public class Migration_0010_TrialKeywordLocales : Migration
 }
 
 [NopMigration("2026/07/06 10:00:00", "Nop.Plugin.Misc.InstagramAutomation keyword designer UX locales", MigrationProcessType.Update)]
-public class Migration_0011_KeywordUxLocales : Migration
+public class Migration_0011_KeywordTriggerTestLocales : Migration
 {
     private readonly INopDataProvider _dataProvider;
 
-    public Migration_0011_KeywordUxLocales(INopDataProvider dataProvider)
+    public Migration_0011_KeywordTriggerTestLocales(INopDataProvider dataProvider)
     {
         _dataProvider = dataProvider;
     }
@@ -295,7 +295,7 @@ public class Migration_0011_KeywordUxLocales : Migration
                 || seo.Equals("mx", System.StringComparison.OrdinalIgnoreCase)
                 || seo.Equals("es", System.StringComparison.OrdinalIgnoreCase);
 
-            foreach (var (resourceName, texts) in InstagramKeywordUxLocaleResources.Resources)
+            foreach (var (resourceName, texts) in InstagramKeywordTriggerTestLocaleResources.Resources)
             {
                 var value = spanish ? texts.Es : texts.En;
 
@@ -342,11 +342,11 @@ public class Migration_0012_KeywordVariantsSchema : Migration
 }
 
 [NopMigration("2026/07/07 11:00:00", "Nop.Plugin.Misc.InstagramAutomation keyword designer UX phase 2 locales", MigrationProcessType.Update)]
-public class Migration_0013_KeywordUx2Locales : Migration
+public class Migration_0013_KeywordVariantsAndRecipesLocales : Migration
 {
     private readonly INopDataProvider _dataProvider;
 
-    public Migration_0013_KeywordUx2Locales(INopDataProvider dataProvider)
+    public Migration_0013_KeywordVariantsAndRecipesLocales(INopDataProvider dataProvider)
     {
         _dataProvider = dataProvider;
     }
@@ -368,7 +368,7 @@ public class Migration_0013_KeywordUx2Locales : Migration
                 || seo.Equals("mx", System.StringComparison.OrdinalIgnoreCase)
                 || seo.Equals("es", System.StringComparison.OrdinalIgnoreCase);
 
-            foreach (var (resourceName, texts) in InstagramKeywordUx2LocaleResources.Resources)
+            foreach (var (resourceName, texts) in InstagramKeywordVariantsAndRecipesLocaleResources.Resources)
             {
                 var value = spanish ? texts.Es : texts.En;
 
@@ -390,11 +390,11 @@ public class Migration_0013_KeywordUx2Locales : Migration
 }
 
 [NopMigration("2026/07/07 12:00:00", "Nop.Plugin.Misc.InstagramAutomation keyword designer UX phase 3 locales", MigrationProcessType.Update)]
-public class Migration_0014_KeywordUx3Locales : Migration
+public class Migration_0014_FlowEditorPaletteLocales : Migration
 {
     private readonly INopDataProvider _dataProvider;
 
-    public Migration_0014_KeywordUx3Locales(INopDataProvider dataProvider)
+    public Migration_0014_FlowEditorPaletteLocales(INopDataProvider dataProvider)
     {
         _dataProvider = dataProvider;
     }
@@ -416,7 +416,7 @@ public class Migration_0014_KeywordUx3Locales : Migration
                 || seo.Equals("mx", System.StringComparison.OrdinalIgnoreCase)
                 || seo.Equals("es", System.StringComparison.OrdinalIgnoreCase);
 
-            foreach (var (resourceName, texts) in InstagramKeywordUx3LocaleResources.Resources)
+            foreach (var (resourceName, texts) in InstagramFlowEditorPaletteLocaleResources.Resources)
             {
                 var value = spanish ? texts.Es : texts.En;
 
@@ -472,7 +472,7 @@ public class Migration_0015_KeywordActionsLocales : Migration
                 || seo.Equals("mx", System.StringComparison.OrdinalIgnoreCase)
                 || seo.Equals("es", System.StringComparison.OrdinalIgnoreCase);
 
-            foreach (var (resourceName, texts) in InstagramKeywordUx4LocaleResources.Resources)
+            foreach (var (resourceName, texts) in InstagramKeywordDesignerStatusLocaleResources.Resources)
             {
                 var value = spanish ? texts.Es : texts.En;
 

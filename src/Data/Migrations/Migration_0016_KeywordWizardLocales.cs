@@ -51,7 +51,7 @@ public class Migration_0016_KeywordWizardLocales : Migration
                 || seo.Equals("mx", StringComparison.OrdinalIgnoreCase)
                 || seo.Equals("es", StringComparison.OrdinalIgnoreCase);
 
-            foreach (var pair in Localization.InstagramKeywordUx5LocaleResources.Resources)
+            foreach (var pair in Localization.InstagramKeywordInspectorLocaleResources.Resources)
             {
                 var resourceName = pair.Key;
                 var value = isSpanish ? pair.Value.EsMx : pair.Value.EnUs;

@@ -2,7 +2,6 @@ using FluentMigrator;
 using Nop.Core.Domain.Localization;
 using Nop.Data;
 using Nop.Data.Migrations;
-using Nop.Plugin.Misc.InstagramAutomation.Localization;
 
 namespace Nop.Plugin.Misc.InstagramAutomation.Data.Migrations;
 
@@ -32,9 +31,9 @@ public class Migration_0018_KeywordPolishLocales : Migration
         {
             // The keyword table is checked first and wins if both tables hold the name. A name
             // found in neither table is skipped silently, with no row deleted or inserted.
-            if (InstagramKeywordUx5LocaleResources.Resources.TryGetValue(name, out var ux5)
-                || InstagramTemplateGalleryLocaleResources.Resources.TryGetValue(name, out ux5))
-                byName[name] = ux5;
+            if (InstagramKeywordWizardLocaleResources.Resources.TryGetValue(name, out var texts)
+                || InstagramFlowTemplateModeAndCategoryLocaleResources.Resources.TryGetValue(name, out texts))
+                byName[name] = texts;
         }
 
         var languages = _dataProvider.GetTable<Language>().ToList();

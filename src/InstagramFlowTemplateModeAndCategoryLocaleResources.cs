@@ -3,7 +3,7 @@ namespace Nop.Plugin.Misc.InstagramAutomation;
 /// <summary>
 /// Locale strings supporting the template gallery, each with an English and a Spanish value.
 /// </summary>
-public static class InstagramTemplateGalleryLocaleResources
+public static class InstagramFlowTemplateModeAndCategoryLocaleResources
 {
     /// <summary>
     /// Gets the locale resource pairs as (name, English value, Spanish value).

@@ -3,10 +3,10 @@ using System.Collections.Generic;
 namespace Nop.Plugin.Misc.InstagramAutomation;
 
 /// <summary>
-/// English and Spanish strings for the Keyword UX batch 3 screens
+/// English and Spanish strings for the Keyword screens
 /// (guided flow editor, library palette, save as template).
 /// </summary>
-public static class InstagramKeywordUx3LocaleResources
+public static class InstagramFlowEditorPaletteLocaleResources
 {
     /// <summary>
     /// Resource key mapped to its English and Spanish text.
@@ -14,12 +14,12 @@ public static class InstagramKeywordUx3LocaleResources
     public static IReadOnlyDictionary<string, (string En, string Es)> Resources { get; } =
         new Dictionary<string, (string En, string Es)>
         {
-            // This dictionary uses the same (En, Es) tuple shape as the other batches, and its
-            // keys must not collide with theirs if the batches are merged into one set. The
-            // ButtonAdded, PhraseAssignedNudge and PhraseSetText texts use the named token {n}
-            // rather than a numbered slot. Because of that, string.Format would not fill it and
-            // would throw a FormatException on the brace, so the token has to be replaced by plain
-            // text substitution. Both languages must keep the token spelled exactly as {n}.
+            // This dictionary uses the same (En, Es) tuple shape as the other resource classes, and
+            // its keys must not collide with theirs. The ButtonAdded, PhraseAssignedNudge and
+            // PhraseSetText texts use the named token {n} rather than a numbered slot. Because of
+            // that, string.Format would not fill it and would throw a FormatException on the brace,
+            // so the token has to be replaced by plain text substitution. Both languages must keep
+            // the token spelled exactly as {n}.
             ["Plugins.Misc.InstagramAutomation.Flow.Editor.DragHandle"] = ("Drag to reorder", "Arrastra para reordenar"),
             ["Plugins.Misc.InstagramAutomation.Flow.Editor.Empty.StartFromRecipe"] = ("…or start from a recipe", "…o empieza desde una receta"),
 

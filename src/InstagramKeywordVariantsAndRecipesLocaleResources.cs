@@ -3,10 +3,10 @@ using System.Collections.Generic;
 namespace Nop.Plugin.Misc.InstagramAutomation;
 
 /// <summary>
-/// English and Spanish strings for the Keyword screens of the second UX batch
+/// English and Spanish strings for the Keyword screens
 /// (trigger variants, reply chips, recipe gallery and the example onboarding).
 /// </summary>
-public static class InstagramKeywordUx2LocaleResources
+public static class InstagramKeywordVariantsAndRecipesLocaleResources
 {
     /// <summary>
     /// Resource key mapped to its English and Spanish text.

@@ -2,9 +2,9 @@ namespace Nop.Plugin.Misc.InstagramAutomation.Localization;
 
 /// <summary>
 /// English and Spanish interface texts for the keyword designer's save checklist, validation
-/// messages, jump chips and rewrite operations. Migration 0016 and migration 0018 read this table.
+/// messages, jump chips and rewrite operations. Migration 0016 reads this table.
 /// </summary>
-public static class InstagramKeywordUx5LocaleResources
+public static class InstagramKeywordInspectorLocaleResources
 {
     /// <summary>
     /// Each key maps to an (EnUs, EsMx) pair. The migrations give Spanish-detected languages EsMx

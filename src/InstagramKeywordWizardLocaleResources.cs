@@ -5,7 +5,7 @@ namespace Nop.Plugin.Misc.InstagramAutomation;
 /// <summary>
 /// English and Spanish strings for the guided keyword wizard.
 /// </summary>
-public static class InstagramKeywordUx5LocaleResources
+public static class InstagramKeywordWizardLocaleResources
 {
     /// <summary>
     /// Resource key mapped to its English and Spanish text.

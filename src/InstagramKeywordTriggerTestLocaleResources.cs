@@ -3,10 +3,10 @@ using System.Collections.Generic;
 namespace Nop.Plugin.Misc.InstagramAutomation;
 
 /// <summary>
-/// English and Spanish strings for the Keyword screens of the UX batch 1
+/// English and Spanish strings for the Keyword screens
 /// (duplicate, trigger test, clean post picker and the preview counters).
 /// </summary>
-public static class InstagramKeywordUxLocaleResources
+public static class InstagramKeywordTriggerTestLocaleResources
 {
     /// <summary>
     /// Resource key mapped to its English and Spanish text.
