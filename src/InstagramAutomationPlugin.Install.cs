@@ -209,15 +209,15 @@ public partial class InstagramAutomationPlugin : BasePlugin, IMiscPlugin
             MigrationProcessType.Installation);
 
         // The verify token is stored only in encrypted form, while the Telegram webhook secret is
-        // stored as plain text. The digest defaults here are mode 3 at 10:00 on days 1 to 5, and
-        // they differ from the property defaults of 09:00 and mode 0.
+        // stored as plain text. The digest defaults here are Weekly mode at 10:00 on days 1 to 5,
+        // and they differ from the property defaults of 09:00 and Interval mode.
         await _settingService.SaveSettingAsync(new InstagramAutomationSettings
         {
             GraphApiVersion = InstagramAutomationDefaults.GraphApiVersion,
             WebhookVerifyTokenEncrypted = _encryptionService.EncryptText(GenerateVerifyToken()),
             TelegramWebhookSecret = GenerateTelegramWebhookSecret(),
             NotifyByEmail = true,
-            DigestScheduleModeId = 3,
+            DigestScheduleModeId = (int)DigestScheduleMode.Weekly,
             DigestTimeOfDay = "10:00",
             DigestDaysOfWeek = "1,2,3,4,5"
         });

@@ -22,7 +22,7 @@ public class InstagramAutomationSettings : ISettings
     /// A fresh install overwrites this value with InstagramAutomationDefaults.GraphApiVersion, so
     /// this initializer only takes effect when no stored value exists.
     /// </summary>
-    public string GraphApiVersion { get; set; } = "v21.0";
+    public string GraphApiVersion { get; set; } = InstagramAutomationDefaults.GraphApiVersion;
 
     // --- Automation task steps ---
     public bool TaskMasterEnabled { get; set; }

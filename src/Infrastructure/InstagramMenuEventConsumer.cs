@@ -67,38 +67,38 @@ public class InstagramMenuEventConsumer : IConsumer<AdminMenuCreatedEvent>
         };
 
         root.ChildNodes.Add(await BuildChildAsync(eventMessage, "Onboarding", Resource("Menu.Onboarding"),
-            "InstagramOnboarding", "Index", "Misc.InstagramAutomation.Dashboard", "fas fa-rocket"));
+            "InstagramOnboarding", "Index", InstagramPermissionConfigManager.DASHBOARD, "fas fa-rocket"));
 
         root.ChildNodes.Add(await BuildChildAsync(eventMessage, "Dashboard", Resource("Menu.Dashboard"),
-            "InstagramDashboard", "Index", "Misc.InstagramAutomation.Dashboard", "fas fa-chart-line"));
+            "InstagramDashboard", "Index", InstagramPermissionConfigManager.DASHBOARD, "fas fa-chart-line"));
 
         var operation = await BuildGroupAsync("Group.Operation", Resource("Menu.Group.Operation"), "fas fa-cogs");
         operation.ChildNodes.Add(await BuildChildAsync(eventMessage, "ApprovalQueue", Resource("Menu.ApprovalQueue"),
-            "InstagramApprovalQueue", "List", "Misc.InstagramAutomation.ApprovalQueue", "fas fa-inbox"));
+            "InstagramApprovalQueue", "List", InstagramPermissionConfigManager.APPROVAL_QUEUE, "fas fa-inbox"));
         operation.ChildNodes.Add(await BuildChildAsync(eventMessage, "Keywords", Resource("Menu.Keywords"),
-            "InstagramKeyword", "List", "Misc.InstagramAutomation.Keywords", "fas fa-comment-dots"));
+            "InstagramKeyword", "List", InstagramPermissionConfigManager.KEYWORDS, "fas fa-comment-dots"));
         operation.ChildNodes.Add(await BuildChildAsync(eventMessage, "FlowTemplates", Resource("Menu.FlowTemplates"),
-            "InstagramFlowTemplate", "List", "Misc.InstagramAutomation.FlowTemplates", "fas fa-project-diagram"));
+            "InstagramFlowTemplate", "List", InstagramPermissionConfigManager.FLOW_TEMPLATES, "fas fa-project-diagram"));
         operation.ChildNodes.Add(await BuildChildAsync(eventMessage, "Library", Resource("Menu.Library"),
-            "InstagramLibrary", "Index", "Misc.InstagramAutomation.Library", "fas fa-book"));
+            "InstagramLibrary", "Index", InstagramPermissionConfigManager.LIBRARY, "fas fa-book"));
         operation.ChildNodes.Add(await BuildChildAsync(eventMessage, "OptOuts", Resource("Menu.OptOuts"),
-            "InstagramOptOut", "List", "Misc.InstagramAutomation.ApprovalQueue", "fas fa-ban"));
+            "InstagramOptOut", "List", InstagramPermissionConfigManager.APPROVAL_QUEUE, "fas fa-ban"));
         root.ChildNodes.Add(operation);
 
         var configuration = await BuildGroupAsync("Group.Configuration", Resource("Menu.Group.Configuration"), "fas fa-sliders-h");
         configuration.ChildNodes.Add(await BuildChildAsync(eventMessage, "Accounts", Resource("Menu.Accounts"),
-            "InstagramAccount", "List", "Misc.InstagramAutomation.Accounts", "fas fa-user-circle"));
+            "InstagramAccount", "List", InstagramPermissionConfigManager.ACCOUNTS, "fas fa-user-circle"));
         configuration.ChildNodes.Add(await BuildChildAsync(eventMessage, "MetaApp", Resource("Menu.MetaApp"),
-            "InstagramMetaApp", "Index", "Misc.InstagramAutomation.MetaApp", "fas fa-puzzle-piece"));
+            "InstagramMetaApp", "Index", InstagramPermissionConfigManager.META_APP, "fas fa-puzzle-piece"));
         configuration.ChildNodes.Add(await BuildChildAsync(eventMessage, "Configuration", Resource("Menu.Configuration"),
-            "InstagramConfiguration", "Configure", "Misc.InstagramAutomation.Configuration", "fas fa-cog"));
+            "InstagramConfiguration", "Configure", InstagramPermissionConfigManager.CONFIGURATION, "fas fa-cog"));
         root.ChildNodes.Add(configuration);
 
         var diagnostics = await BuildGroupAsync("Group.Diagnostics", Resource("Menu.Group.Diagnostics"), "fas fa-stethoscope");
         diagnostics.ChildNodes.Add(await BuildChildAsync(eventMessage, "Events", Resource("Menu.Events"),
-            "InstagramEvent", "List", "Misc.InstagramAutomation.Events", "fas fa-bolt"));
+            "InstagramEvent", "List", InstagramPermissionConfigManager.EVENTS, "fas fa-bolt"));
         diagnostics.ChildNodes.Add(await BuildChildAsync(eventMessage, "Logs", Resource("Menu.Logs"),
-            "InstagramLog", "List", "Misc.InstagramAutomation.Logs", "fas fa-clipboard-list"));
+            "InstagramLog", "List", InstagramPermissionConfigManager.LOGS, "fas fa-clipboard-list"));
         root.ChildNodes.Add(diagnostics);
 
         eventMessage.RootMenuItem.ChildNodes.Add(root);

@@ -88,7 +88,7 @@ public class PluginNopStartup : INopStartup
                 options.GlobalLimiter = null;
 
             // Webhook partition: keyed by the connecting peer IP.
-            options.AddPolicy(policyName: "instagram-automation-webhook", httpContext =>
+            options.AddPolicy(policyName: InstagramAutomationDefaults.WebhookRateLimitPolicyName, httpContext =>
             {
                 // Requests with no remote address all share the IPAddress.None partition, so they
                 // count against one common budget.

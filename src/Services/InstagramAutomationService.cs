@@ -515,7 +515,7 @@ namespace Nop.Plugin.Misc.InstagramAutomation.Services
 
                     await _eventLogService.LogAsync(storeId, instagramEvent.TraceId, SocialEventLogLevel.Error,
                         STEP_PROCESS_EVENTS, $"Failed to process event '{instagramEvent.EventId}': {ex.Message}.",
-                        null, instagramEvent.SocialAccountId, 4);
+                        null, instagramEvent.SocialAccountId, (int)InstagramEventStatus.Failed);
                 }
             }
         }
@@ -531,7 +531,7 @@ namespace Nop.Plugin.Misc.InstagramAutomation.Services
             {
                 await _eventLogService.LogAsync(storeId, instagramEvent.TraceId, SocialEventLogLevel.Info,
                     STEP_PROCESS_EVENTS, $"Event '{instagramEvent.EventId}' has no active account; skipped.",
-                    null, instagramEvent.SocialAccountId, 3);
+                    null, instagramEvent.SocialAccountId, (int)InstagramEventStatus.Ignored);
                 return;
             }
 

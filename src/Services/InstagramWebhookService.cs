@@ -238,7 +238,7 @@ public class InstagramWebhookService : IInstagramWebhookService
                     Platform = platform,
                     SocialAccountId = account?.Id,
                     RawJson = entry.GetRawText(),
-                    StatusId = 1,
+                    StatusId = (int)InstagramEventStatus.Received,
                     TraceId = traceId,
                     ReceivedOnUtc = DateTime.UtcNow,
                     StoreId = storeId
@@ -256,7 +256,7 @@ public class InstagramWebhookService : IInstagramWebhookService
                     message: $"Stored webhook event '{eventId}' for {platform}.",
                     context: new { ObjectType = objectType, EntryId = entryId, MatchedAccount = account != null },
                     socialAccountId: account?.Id,
-                    statusId: 1);
+                    statusId: (int)InstagramEventStatus.Received);
             }
         }
     }

@@ -11,6 +11,7 @@ using Nop.Plugin.Misc.InstagramAutomation.Models.Account;
 using Nop.Plugin.Misc.InstagramAutomation.Services;
 using Nop.Services.Localization;
 using Nop.Services.Messages;
+using Nop.Web.Framework;
 using Nop.Web.Framework.Controllers;
 using Nop.Web.Framework.Mvc.Filters;
 
@@ -20,7 +21,7 @@ namespace Nop.Plugin.Misc.InstagramAutomation.Controllers.Admin;
 /// Staff pages for connected accounts; every action requires the accounts permission, and POSTs
 /// require an antiforgery token.
 /// </summary>
-[Area("Admin")]
+[Area(AreaNames.ADMIN)]
 [AuthorizeAdmin(false)]
 [AutoValidateAntiforgeryToken]
 public class InstagramAccountController : BasePluginController

@@ -6,6 +6,7 @@ using Nop.Plugin.Misc.InstagramAutomation.Models.ApprovalQueue;
 using Nop.Plugin.Misc.InstagramAutomation.Services;
 using Nop.Services.Localization;
 using Nop.Services.Messages;
+using Nop.Web.Framework;
 using Nop.Web.Framework.Controllers;
 using Nop.Web.Framework.Mvc.Filters;
 
@@ -14,7 +15,7 @@ namespace Nop.Plugin.Misc.InstagramAutomation.Controllers.Admin;
 /// <summary>
 /// Staff actions on queued automated replies; each one requires the approval-queue permission.
 /// </summary>
-[Area("Admin")]
+[Area(AreaNames.ADMIN)]
 [AuthorizeAdmin(false)]
 [AutoValidateAntiforgeryToken]
 public class InstagramApprovalQueueController : BasePluginController

@@ -3,6 +3,7 @@ using System.Security.Cryptography;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.Rendering;
 using Nop.Plugin.Misc.InstagramAutomation.Domain;
+using Nop.Plugin.Misc.InstagramAutomation.Infrastructure;
 using Nop.Plugin.Misc.InstagramAutomation.Licensing;
 using Nop.Plugin.Misc.InstagramAutomation.Models.Configuration;
 using Nop.Plugin.Misc.InstagramAutomation.Models.License;
@@ -165,7 +166,7 @@ public class InstagramConfigurationController : BasePluginController
 
     #endregion
 
-    [CheckPermission("Misc.InstagramAutomation.Configuration")]
+    [CheckPermission(InstagramPermissionConfigManager.CONFIGURATION)]
     public async Task<IActionResult> Configure()
     {
         var storeId = await _storeContext.GetActiveStoreScopeConfigurationAsync();
@@ -277,7 +278,7 @@ public class InstagramConfigurationController : BasePluginController
 
     [HttpPost]
     [ValidateAntiForgeryToken]
-    [CheckPermission("Misc.InstagramAutomation.Configuration")]
+    [CheckPermission(InstagramPermissionConfigManager.CONFIGURATION)]
     public async Task<IActionResult> Configure(ConfigurationModel model)
     {
         // On invalid input the GET view is rebuilt from stored settings, so the posted values and
@@ -413,7 +414,7 @@ public class InstagramConfigurationController : BasePluginController
     /// notification service for the store id.
     /// </summary>
     [HttpPost]
-    [CheckPermission("Misc.InstagramAutomation.Configuration")]
+    [CheckPermission(InstagramPermissionConfigManager.CONFIGURATION)]
     public async Task<IActionResult> TestTelegram()
     {
         try
@@ -445,7 +446,7 @@ public class InstagramConfigurationController : BasePluginController
     }
 
     [HttpPost]
-    [CheckPermission("Misc.InstagramAutomation.Configuration")]
+    [CheckPermission(InstagramPermissionConfigManager.CONFIGURATION)]
     public async Task<IActionResult> RegisterTelegramWebhook()
     {
         try
@@ -487,7 +488,7 @@ public class InstagramConfigurationController : BasePluginController
     /// </summary>
     [HttpPost]
     [ValidateAntiForgeryToken]
-    [CheckPermission("Misc.InstagramAutomation.Configuration")]
+    [CheckPermission(InstagramPermissionConfigManager.CONFIGURATION)]
     public async Task<IActionResult> SaveLicense(LicenseInputModel model)
     {
         var settings = await _settingService.LoadSettingAsync<InstagramAutomationSettings>(0);
@@ -530,7 +531,7 @@ public class InstagramConfigurationController : BasePluginController
     [HttpPost]
     [ActionName("ResetConfiguration")]
     [ValidateAntiForgeryToken]
-    [CheckPermission("Misc.InstagramAutomation.Configuration")]
+    [CheckPermission(InstagramPermissionConfigManager.CONFIGURATION)]
     public async Task<IActionResult> ResetConfiguration()
     {
         var storeId = await _storeContext.GetActiveStoreScopeConfigurationAsync();

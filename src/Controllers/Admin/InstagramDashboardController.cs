@@ -1,6 +1,8 @@
 using Microsoft.AspNetCore.Mvc;
 using Nop.Core;
+using Nop.Plugin.Misc.InstagramAutomation.Infrastructure;
 using Nop.Plugin.Misc.InstagramAutomation.Services.Dashboard;
+using Nop.Web.Framework;
 using Nop.Web.Framework.Controllers;
 using Nop.Web.Framework.Mvc.Filters;
 
@@ -10,7 +12,7 @@ namespace Nop.Plugin.Misc.InstagramAutomation.Controllers.Admin;
 /// Admin-area controller for the plugin dashboard; every action needs an admin login, and POSTs
 /// also need a valid antiforgery token.
 /// </summary>
-[Area("Admin")]
+[Area(AreaNames.ADMIN)]
 [AuthorizeAdmin]
 [AutoValidateAntiforgeryToken]
 public class InstagramDashboardController : BasePluginController
@@ -36,7 +38,7 @@ public class InstagramDashboardController : BasePluginController
 
     #region Methods
 
-    [CheckPermission("Misc.InstagramAutomation.Dashboard")]
+    [CheckPermission(InstagramPermissionConfigManager.DASHBOARD)]
     public async Task<IActionResult> Index()
     {
         // The dashboard is built for the store serving this request, not for the store scope

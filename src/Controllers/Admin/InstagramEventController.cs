@@ -1,7 +1,9 @@
 using Microsoft.AspNetCore.Mvc;
 using Nop.Plugin.Misc.InstagramAutomation.Factories;
+using Nop.Plugin.Misc.InstagramAutomation.Infrastructure;
 using Nop.Plugin.Misc.InstagramAutomation.Models.Event;
 using Nop.Plugin.Misc.InstagramAutomation.Services;
+using Nop.Web.Framework;
 using Nop.Web.Framework.Controllers;
 using Nop.Web.Framework.Mvc.Filters;
 
@@ -10,7 +12,7 @@ namespace Nop.Plugin.Misc.InstagramAutomation.Controllers.Admin;
 /// <summary>
 /// Read-only admin screens for logged incoming events; no action here changes an event.
 /// </summary>
-[Area("Admin")]
+[Area(AreaNames.ADMIN)]
 [AuthorizeAdmin]
 [AutoValidateAntiforgeryToken]
 public class InstagramEventController : BasePluginController
@@ -36,7 +38,7 @@ public class InstagramEventController : BasePluginController
 
     #region Methods
 
-    [CheckPermission("Misc.InstagramAutomation.Events")]
+    [CheckPermission(InstagramPermissionConfigManager.EVENTS)]
     public async Task<IActionResult> List()
     {
         var searchModel = await _modelFactory.PrepareEventSearchModelAsync(new EventSearchModel());
@@ -48,14 +50,14 @@ public class InstagramEventController : BasePluginController
     /// renders the empty search page.
     /// </summary>
     [HttpPost]
-    [CheckPermission("Misc.InstagramAutomation.Events")]
+    [CheckPermission(InstagramPermissionConfigManager.EVENTS)]
     public async Task<IActionResult> List(EventSearchModel searchModel)
     {
         var model = await _modelFactory.PrepareEventListModelAsync(searchModel);
         return Json(model);
     }
 
-    [CheckPermission("Misc.InstagramAutomation.Events")]
+    [CheckPermission(InstagramPermissionConfigManager.EVENTS)]
     public async Task<IActionResult> Details(int id)
     {
         var entity = await _eventService.GetEventByIdAsync(id);

@@ -5,11 +5,13 @@ using Microsoft.AspNetCore.Mvc.ViewFeatures;
 using Nop.Core;
 using Nop.Plugin.Misc.InstagramAutomation.Domain;
 using Nop.Plugin.Misc.InstagramAutomation.Factories;
+using Nop.Plugin.Misc.InstagramAutomation.Infrastructure;
 using Nop.Plugin.Misc.InstagramAutomation.Models.FlowTemplate;
 using Nop.Plugin.Misc.InstagramAutomation.Services;
 using Nop.Plugin.Misc.InstagramAutomation.Services.Flows;
 using Nop.Services.Localization;
 using Nop.Services.Messages;
+using Nop.Web.Framework;
 using Nop.Web.Framework.Controllers;
 using Nop.Web.Framework.Mvc.Filters;
 
@@ -19,7 +21,7 @@ namespace Nop.Plugin.Misc.InstagramAutomation.Controllers.Admin;
 /// Admin CRUD for flow templates; all actions need the FlowTemplates permission except GetFlowJson,
 /// which needs the Keywords permission.
 /// </summary>
-[Area("Admin")]
+[Area(AreaNames.ADMIN)]
 [AuthorizeAdmin]
 [AutoValidateAntiforgeryToken]
 public class InstagramFlowTemplateController : BasePluginController
@@ -71,7 +73,7 @@ public class InstagramFlowTemplateController : BasePluginController
 
     #region List
 
-    [CheckPermission("Misc.InstagramAutomation.FlowTemplates")]
+    [CheckPermission(InstagramPermissionConfigManager.FLOW_TEMPLATES)]
     public async Task<IActionResult> List()
     {
         var searchModel = await _modelFactory.PrepareFlowTemplateSearchModelAsync(new FlowTemplateSearchModel());
@@ -79,7 +81,7 @@ public class InstagramFlowTemplateController : BasePluginController
     }
 
     [HttpPost]
-    [CheckPermission("Misc.InstagramAutomation.FlowTemplates")]
+    [CheckPermission(InstagramPermissionConfigManager.FLOW_TEMPLATES)]
     public async Task<IActionResult> List(FlowTemplateSearchModel searchModel)
     {
         var model = await _modelFactory.PrepareFlowTemplateListModelAsync(searchModel);
@@ -90,7 +92,7 @@ public class InstagramFlowTemplateController : BasePluginController
 
     #region Create
 
-    [CheckPermission("Misc.InstagramAutomation.FlowTemplates")]
+    [CheckPermission(InstagramPermissionConfigManager.FLOW_TEMPLATES)]
     public async Task<IActionResult> Create()
     {
         var model = await _modelFactory.PrepareFlowTemplateModelAsync(new FlowTemplateModel(), null);
@@ -99,7 +101,7 @@ public class InstagramFlowTemplateController : BasePluginController
 
     [HttpPost]
     [ParameterBasedOnFormName("save-continue", "continueEditing")]
-    [CheckPermission("Misc.InstagramAutomation.FlowTemplates")]
+    [CheckPermission(InstagramPermissionConfigManager.FLOW_TEMPLATES)]
     public async Task<IActionResult> Create(FlowTemplateModel model, bool continueEditing)
     {
         // This runs before validation so that a form shown again with errors still gets the map
@@ -144,7 +146,7 @@ public class InstagramFlowTemplateController : BasePluginController
 
     #region Edit
 
-    [CheckPermission("Misc.InstagramAutomation.FlowTemplates")]
+    [CheckPermission(InstagramPermissionConfigManager.FLOW_TEMPLATES)]
     public async Task<IActionResult> Edit(int id)
     {
         var template = await _flowTemplateService.GetTemplateByIdAsync(id);
@@ -160,7 +162,7 @@ public class InstagramFlowTemplateController : BasePluginController
 
     [HttpPost]
     [ParameterBasedOnFormName("save-continue", "continueEditing")]
-    [CheckPermission("Misc.InstagramAutomation.FlowTemplates")]
+    [CheckPermission(InstagramPermissionConfigManager.FLOW_TEMPLATES)]
     public async Task<IActionResult> Edit(FlowTemplateModel model, bool continueEditing)
     {
         // The template is loaded before validation, so an id that no longer exists goes back to
@@ -201,7 +203,7 @@ public class InstagramFlowTemplateController : BasePluginController
     #region Delete & Toggle
 
     [HttpPost]
-    [CheckPermission("Misc.InstagramAutomation.FlowTemplates")]
+    [CheckPermission(InstagramPermissionConfigManager.FLOW_TEMPLATES)]
     public async Task<IActionResult> Delete(int id)
     {
         var template = await _flowTemplateService.GetTemplateByIdAsync(id);
@@ -216,7 +218,7 @@ public class InstagramFlowTemplateController : BasePluginController
     }
 
     [HttpPost]
-    [CheckPermission("Misc.InstagramAutomation.FlowTemplates")]
+    [CheckPermission(InstagramPermissionConfigManager.FLOW_TEMPLATES)]
     public async Task<IActionResult> ToggleActive(int id)
     {
         var template = await _flowTemplateService.GetTemplateByIdAsync(id);
@@ -238,7 +240,7 @@ public class InstagramFlowTemplateController : BasePluginController
     }
 
     [HttpPost]
-    [CheckPermission("Misc.InstagramAutomation.Keywords")]
+    [CheckPermission(InstagramPermissionConfigManager.KEYWORDS)]
     public async Task<IActionResult> GetFlowJson(int id, int responseModeId)
     {
         var template = await _flowTemplateService.GetTemplateByIdAsync(id);
@@ -258,9 +260,9 @@ public class InstagramFlowTemplateController : BasePluginController
 
         string? firstQuestionText = null;
         string? firstQuestionImage = null;
-        // The opening question is only taken for mode 2; in every other mode both fields are sent
+        // The opening question is only taken for PublicAndDm; in every other mode both fields are sent
         // as null.
-        if (template.ResponseModeId == 2)
+        if (template.ResponseModeId == (int)ResponseMode.PublicAndDm)
         {
             var doc = _flowParser.Parse(template.FlowJson);
             var first = _flowParser.GetStartStep(doc);

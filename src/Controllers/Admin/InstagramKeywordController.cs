@@ -4,6 +4,7 @@ using Nop.Core;
 using Nop.Core.Domain.Localization;
 using Nop.Plugin.Misc.InstagramAutomation.Domain;
 using Nop.Plugin.Misc.InstagramAutomation.Factories;
+using Nop.Plugin.Misc.InstagramAutomation.Infrastructure;
 using Nop.Plugin.Misc.InstagramAutomation.Licensing;
 using Nop.Plugin.Misc.InstagramAutomation.Models.Keyword;
 using Nop.Plugin.Misc.InstagramAutomation.Services;
@@ -13,13 +14,14 @@ using Nop.Services.Configuration;
 using Nop.Services.Localization;
 using Nop.Services.Logging;
 using Nop.Services.Messages;
+using Nop.Web.Framework;
 using Nop.Web.Framework.Controllers;
 using Nop.Web.Framework.Mvc.Filters;
 using System.Text.Json;
 
 namespace Nop.Plugin.Misc.InstagramAutomation.Controllers.Admin;
 
-[Area("Admin")]
+[Area(AreaNames.ADMIN)]
 [AuthorizeAdmin]
 [AutoValidateAntiforgeryToken]
 public class InstagramKeywordController : BasePluginController
@@ -184,7 +186,7 @@ public class InstagramKeywordController : BasePluginController
 
     #region Methods
 
-    [CheckPermission("Misc.InstagramAutomation.Keywords")]
+    [CheckPermission(InstagramPermissionConfigManager.KEYWORDS)]
     public async Task<IActionResult> List()
     {
         var model = await _modelFactory.PrepareKeywordSearchModelAsync(new KeywordSearchModel());
@@ -192,14 +194,14 @@ public class InstagramKeywordController : BasePluginController
     }
 
     [HttpPost]
-    [CheckPermission("Misc.InstagramAutomation.Keywords")]
+    [CheckPermission(InstagramPermissionConfigManager.KEYWORDS)]
     public async Task<IActionResult> List(KeywordSearchModel searchModel)
     {
         var model = await _modelFactory.PrepareKeywordListModelAsync(searchModel);
         return Json(model);
     }
 
-    [CheckPermission("Misc.InstagramAutomation.Keywords")]
+    [CheckPermission(InstagramPermissionConfigManager.KEYWORDS)]
     public async Task<IActionResult> Create()
     {
         var storeId = await _storeContext.GetActiveStoreScopeConfigurationAsync();
@@ -215,7 +217,7 @@ public class InstagramKeywordController : BasePluginController
     [HttpPost]
     [ParameterBasedOnFormName("save-continue", "continueEditing")]
     [ValidateAntiForgeryToken]
-    [CheckPermission("Misc.InstagramAutomation.Keywords")]
+    [CheckPermission(InstagramPermissionConfigManager.KEYWORDS)]
     public async Task<IActionResult> Create(KeywordModel model, bool continueEditing)
     {
         NormalizeResponseFields(model);
@@ -243,7 +245,7 @@ public class InstagramKeywordController : BasePluginController
             KeywordVariants = triggerVariants,
             MatchModeId = model.MatchModeId,
             NormalizeAccents = model.NormalizeAccents,
-            PlatformId = 1,
+            PlatformId = (int)SocialPlatform.Instagram,
             SocialAccountId = model.SocialAccountId > 0 ? model.SocialAccountId : null,
             PostId = model.PostId,
             PublicReplyVariantsJson = LinesToJsonArray(model.PublicReplyVariants),
@@ -264,7 +266,7 @@ public class InstagramKeywordController : BasePluginController
             : RedirectToAction("List");
     }
 
-    [CheckPermission("Misc.InstagramAutomation.Keywords")]
+    [CheckPermission(InstagramPermissionConfigManager.KEYWORDS)]
     public async Task<IActionResult> Edit(int id)
     {
         var keyword = await _keywordService.GetKeywordByIdAsync(id);
@@ -279,7 +281,7 @@ public class InstagramKeywordController : BasePluginController
     [HttpPost]
     [ParameterBasedOnFormName("save-continue", "continueEditing")]
     [ValidateAntiForgeryToken]
-    [CheckPermission("Misc.InstagramAutomation.Keywords")]
+    [CheckPermission(InstagramPermissionConfigManager.KEYWORDS)]
     public async Task<IActionResult> Edit(KeywordModel model, bool continueEditing)
     {
         var keyword = await _keywordService.GetKeywordByIdAsync(model.Id);
@@ -303,7 +305,7 @@ public class InstagramKeywordController : BasePluginController
         keyword.IsExample = false;
         keyword.MatchModeId = model.MatchModeId;
         keyword.NormalizeAccents = model.NormalizeAccents;
-        keyword.PlatformId = 1;
+        keyword.PlatformId = (int)SocialPlatform.Instagram;
         keyword.SocialAccountId = model.SocialAccountId > 0 ? model.SocialAccountId : null;
         keyword.PostId = model.PostId;
         keyword.PublicReplyVariantsJson = LinesToJsonArray(model.PublicReplyVariants);
@@ -325,7 +327,7 @@ public class InstagramKeywordController : BasePluginController
     }
 
     [HttpPost]
-    [CheckPermission("Misc.InstagramAutomation.Keywords")]
+    [CheckPermission(InstagramPermissionConfigManager.KEYWORDS)]
     public async Task<IActionResult> Delete(int id)
     {
         var keyword = await _keywordService.GetKeywordByIdAsync(id);
@@ -341,7 +343,7 @@ public class InstagramKeywordController : BasePluginController
     }
 
     [HttpPost]
-    [CheckPermission("Misc.InstagramAutomation.Keywords")]
+    [CheckPermission(InstagramPermissionConfigManager.KEYWORDS)]
     public async Task<IActionResult> Duplicate(int id)
     {
         var keyword = await _keywordService.GetKeywordByIdAsync(id);
@@ -392,7 +394,7 @@ public class InstagramKeywordController : BasePluginController
     /// and why not when it doesn't?
     /// </summary>
     [HttpPost]
-    [CheckPermission("Misc.InstagramAutomation.Keywords")]
+    [CheckPermission(InstagramPermissionConfigManager.KEYWORDS)]
     public async Task<IActionResult> TestTrigger(string keyword, string keywordVariants, int matchModeId, bool normalizeAccents, string sampleText)
     {
         var (triggerKeyword, triggerVariants) = ResolveTriggerSet(new KeywordModel
@@ -484,7 +486,7 @@ public class InstagramKeywordController : BasePluginController
     }
 
     [HttpPost]
-    [CheckPermission("Misc.InstagramAutomation.Keywords")]
+    [CheckPermission(InstagramPermissionConfigManager.KEYWORDS)]
     public async Task<IActionResult> SaveFlowAsTemplate(string name, string flowJson, int responseModeId, string dmText, string resourceUrl)
     {
         if (string.IsNullOrWhiteSpace(name))
@@ -542,7 +544,7 @@ public class InstagramKeywordController : BasePluginController
     /// for the wizard's "Browse recipes" strip. Only the seeded deck matching the admin's working language is listed.
     /// </summary>
     [HttpPost]
-    [CheckPermission("Misc.InstagramAutomation.Keywords")]
+    [CheckPermission(InstagramPermissionConfigManager.KEYWORDS)]
     public async Task<IActionResult> Recipes(int responseModeId)
     {
         var storeId = await _storeContext.GetActiveStoreScopeConfigurationAsync();
@@ -596,7 +598,7 @@ public class InstagramKeywordController : BasePluginController
     /// guided DM flow; otherwise it carries a single sample public reply.
     /// </summary>
     [HttpPost]
-    [CheckPermission("Misc.InstagramAutomation.Keywords")]
+    [CheckPermission(InstagramPermissionConfigManager.KEYWORDS)]
     public async Task<IActionResult> CreateExample(int socialAccountId, string postId)
     {
         var storeId = await _storeContext.GetActiveStoreScopeConfigurationAsync();
@@ -646,7 +648,7 @@ public class InstagramKeywordController : BasePluginController
             KeywordVariants = variants.Count > 1 ? JsonSerializer.Serialize(variants) : null,
             MatchModeId = (int)MatchMode.Contains,
             NormalizeAccents = true,
-            PlatformId = 1,
+            PlatformId = (int)SocialPlatform.Instagram,
             SocialAccountId = account.Id,
             PostId = string.IsNullOrWhiteSpace(postId) ? null : postId,
             PublicReplyVariantsJson = JsonSerializer.Serialize(publicReplies),
@@ -701,7 +703,7 @@ public class InstagramKeywordController : BasePluginController
     /// permalink carry null for that field.
     /// </summary>
     [HttpPost]
-    [CheckPermission("Misc.InstagramAutomation.Keywords")]
+    [CheckPermission(InstagramPermissionConfigManager.KEYWORDS)]
     public async Task<IActionResult> GetAccountMedia(int socialAccountId)
     {
         // Ids of zero or below skip the database lookup and answer like an unknown account.

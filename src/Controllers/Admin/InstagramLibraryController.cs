@@ -2,6 +2,7 @@ using Microsoft.AspNetCore.Mvc;
 using Nop.Core;
 using Nop.Plugin.Misc.InstagramAutomation.Domain;
 using Nop.Plugin.Misc.InstagramAutomation.Factories;
+using Nop.Plugin.Misc.InstagramAutomation.Infrastructure;
 using Nop.Plugin.Misc.InstagramAutomation.Models.Library;
 using Nop.Plugin.Misc.InstagramAutomation.Services;
 using Nop.Plugin.Misc.InstagramAutomation.Services.Library;
@@ -52,12 +53,12 @@ public class InstagramLibraryController : BasePluginController
     /// </summary>
     private async Task<bool> CanUseEditorPickersAsync()
     {
-        return await _permissionService.AuthorizeAsync("Misc.InstagramAutomation.Library")
-            || await _permissionService.AuthorizeAsync("Misc.InstagramAutomation.Keywords")
-            || await _permissionService.AuthorizeAsync("Misc.InstagramAutomation.FlowTemplates");
+        return await _permissionService.AuthorizeAsync(InstagramPermissionConfigManager.LIBRARY)
+            || await _permissionService.AuthorizeAsync(InstagramPermissionConfigManager.KEYWORDS)
+            || await _permissionService.AuthorizeAsync(InstagramPermissionConfigManager.FLOW_TEMPLATES);
     }
 
-    [CheckPermission("Misc.InstagramAutomation.Library")]
+    [CheckPermission(InstagramPermissionConfigManager.LIBRARY)]
     public async Task<IActionResult> Index()
     {
         var model = new LibraryIndexModel
@@ -72,14 +73,14 @@ public class InstagramLibraryController : BasePluginController
     #region Flow buttons
 
     [HttpPost]
-    [CheckPermission("Misc.InstagramAutomation.Library")]
+    [CheckPermission(InstagramPermissionConfigManager.LIBRARY)]
     public async Task<IActionResult> ButtonList(FlowButtonSearchModel searchModel)
     {
         var model = await _modelFactory.PrepareFlowButtonListModelAsync(searchModel);
         return Json(model);
     }
 
-    [CheckPermission("Misc.InstagramAutomation.Library")]
+    [CheckPermission(InstagramPermissionConfigManager.LIBRARY)]
     public async Task<IActionResult> ButtonCreate()
     {
         var model = await _modelFactory.PrepareFlowButtonModelAsync(new FlowButtonModel(), null);
@@ -88,7 +89,7 @@ public class InstagramLibraryController : BasePluginController
 
     [HttpPost]
     [ParameterBasedOnFormName("save-continue", "continueEditing")]
-    [CheckPermission("Misc.InstagramAutomation.Library")]
+    [CheckPermission(InstagramPermissionConfigManager.LIBRARY)]
     public async Task<IActionResult> ButtonCreate(FlowButtonModel model, bool continueEditing)
     {
         // On invalid input the factory rebuilds the model from the posted values and no record is
@@ -112,7 +113,7 @@ public class InstagramLibraryController : BasePluginController
         return RedirectToAction("ButtonEdit", new { id = button.Id });
     }
 
-    [CheckPermission("Misc.InstagramAutomation.Library")]
+    [CheckPermission(InstagramPermissionConfigManager.LIBRARY)]
     public async Task<IActionResult> ButtonEdit(int id)
     {
         var button = await _flowButtonService.GetButtonByIdAsync(id);
@@ -126,7 +127,7 @@ public class InstagramLibraryController : BasePluginController
 
     [HttpPost]
     [ParameterBasedOnFormName("save-continue", "continueEditing")]
-    [CheckPermission("Misc.InstagramAutomation.Library")]
+    [CheckPermission(InstagramPermissionConfigManager.LIBRARY)]
     public async Task<IActionResult> ButtonEdit(FlowButtonModel model, bool continueEditing)
     {
         // The record is looked up before validation, so a deleted or unknown id redirects to the
@@ -161,7 +162,7 @@ public class InstagramLibraryController : BasePluginController
     }
 
     [HttpPost]
-    [CheckPermission("Misc.InstagramAutomation.Library")]
+    [CheckPermission(InstagramPermissionConfigManager.LIBRARY)]
     public async Task<IActionResult> ButtonDelete(int id)
     {
         var button = await _flowButtonService.GetButtonByIdAsync(id);
@@ -178,7 +179,7 @@ public class InstagramLibraryController : BasePluginController
     }
 
     [HttpPost]
-    [CheckPermission("Misc.InstagramAutomation.Library")]
+    [CheckPermission(InstagramPermissionConfigManager.LIBRARY)]
     public async Task<IActionResult> ButtonToggleActive(int id)
     {
         var button = await _flowButtonService.GetButtonByIdAsync(id);
@@ -289,14 +290,14 @@ public class InstagramLibraryController : BasePluginController
     #region Reask phrases
 
     [HttpPost]
-    [CheckPermission("Misc.InstagramAutomation.Library")]
+    [CheckPermission(InstagramPermissionConfigManager.LIBRARY)]
     public async Task<IActionResult> PhraseList(ReaskPhraseSearchModel searchModel)
     {
         var model = await _modelFactory.PrepareReaskPhraseListModelAsync(searchModel);
         return Json(model);
     }
 
-    [CheckPermission("Misc.InstagramAutomation.Library")]
+    [CheckPermission(InstagramPermissionConfigManager.LIBRARY)]
     public async Task<IActionResult> PhraseCreate()
     {
         var model = await _modelFactory.PrepareReaskPhraseModelAsync(new ReaskPhraseModel(), null);
@@ -305,7 +306,7 @@ public class InstagramLibraryController : BasePluginController
 
     [HttpPost]
     [ParameterBasedOnFormName("save-continue", "continueEditing")]
-    [CheckPermission("Misc.InstagramAutomation.Library")]
+    [CheckPermission(InstagramPermissionConfigManager.LIBRARY)]
     public async Task<IActionResult> PhraseCreate(ReaskPhraseModel model, bool continueEditing)
     {
         if (!ModelState.IsValid)
@@ -325,7 +326,7 @@ public class InstagramLibraryController : BasePluginController
         return RedirectToAction("PhraseEdit", new { id = phrase.Id });
     }
 
-    [CheckPermission("Misc.InstagramAutomation.Library")]
+    [CheckPermission(InstagramPermissionConfigManager.LIBRARY)]
     public async Task<IActionResult> PhraseEdit(int id)
     {
         var phrase = await _reaskPhraseService.GetPhraseByIdAsync(id);
@@ -339,7 +340,7 @@ public class InstagramLibraryController : BasePluginController
 
     [HttpPost]
     [ParameterBasedOnFormName("save-continue", "continueEditing")]
-    [CheckPermission("Misc.InstagramAutomation.Library")]
+    [CheckPermission(InstagramPermissionConfigManager.LIBRARY)]
     public async Task<IActionResult> PhraseEdit(ReaskPhraseModel model, bool continueEditing)
     {
         var phrase = await _reaskPhraseService.GetPhraseByIdAsync(model.Id);
@@ -368,7 +369,7 @@ public class InstagramLibraryController : BasePluginController
     }
 
     [HttpPost]
-    [CheckPermission("Misc.InstagramAutomation.Library")]
+    [CheckPermission(InstagramPermissionConfigManager.LIBRARY)]
     public async Task<IActionResult> PhraseDelete(int id)
     {
         var phrase = await _reaskPhraseService.GetPhraseByIdAsync(id);
@@ -385,7 +386,7 @@ public class InstagramLibraryController : BasePluginController
     }
 
     [HttpPost]
-    [CheckPermission("Misc.InstagramAutomation.Library")]
+    [CheckPermission(InstagramPermissionConfigManager.LIBRARY)]
     public async Task<IActionResult> PhraseToggleActive(int id)
     {
         var phrase = await _reaskPhraseService.GetPhraseByIdAsync(id);

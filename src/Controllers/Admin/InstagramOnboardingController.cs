@@ -1,5 +1,6 @@
 using Microsoft.AspNetCore.Mvc;
 using Nop.Plugin.Misc.InstagramAutomation.Factories;
+using Nop.Plugin.Misc.InstagramAutomation.Infrastructure;
 using Nop.Web.Framework;
 using Nop.Web.Framework.Controllers;
 using Nop.Web.Framework.Mvc.Filters;
@@ -21,7 +22,7 @@ public class InstagramOnboardingController : BasePluginController
         _modelFactory = modelFactory;
     }
 
-    [CheckPermission("Misc.InstagramAutomation.Dashboard")]
+    [CheckPermission(InstagramPermissionConfigManager.DASHBOARD)]
     public async Task<IActionResult> Index()
     {
         var model = await _modelFactory.PrepareOnboardingModelAsync();

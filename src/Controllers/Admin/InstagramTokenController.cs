@@ -1,9 +1,11 @@
 using Microsoft.AspNetCore.Mvc;
 using Nop.Plugin.Misc.InstagramAutomation.Factories;
+using Nop.Plugin.Misc.InstagramAutomation.Infrastructure;
 using Nop.Plugin.Misc.InstagramAutomation.Models.Token;
 using Nop.Plugin.Misc.InstagramAutomation.Services;
 using Nop.Services.Localization;
 using Nop.Services.Messages;
+using Nop.Web.Framework;
 using Nop.Web.Framework.Controllers;
 using Nop.Web.Framework.Mvc.Filters;
 using System.Net;
@@ -14,7 +16,7 @@ namespace Nop.Plugin.Misc.InstagramAutomation.Controllers.Admin
     /// Admin-area controller for one account's access token: save, refresh, test connection and
     /// webhook subscription.
     /// </summary>
-    [Area("Admin")]
+    [Area(AreaNames.ADMIN)]
     [AuthorizeAdmin]
     [AutoValidateAntiforgeryToken]
     public class InstagramTokenController : BasePluginController
@@ -53,7 +55,7 @@ namespace Nop.Plugin.Misc.InstagramAutomation.Controllers.Admin
         /// Unknown account ids go back to the account list instead of rendering an empty token
         /// page.
         /// </summary>
-        [CheckPermission("Misc.InstagramAutomation.Token")]
+        [CheckPermission(InstagramPermissionConfigManager.TOKEN)]
         public async Task<IActionResult> Index(int accountId)
         {
             var account = await _accountService.GetAccountByIdAsync(accountId);
@@ -65,7 +67,7 @@ namespace Nop.Plugin.Misc.InstagramAutomation.Controllers.Admin
         }
 
         [HttpPost]
-        [CheckPermission("Misc.InstagramAutomation.Token")]
+        [CheckPermission(InstagramPermissionConfigManager.TOKEN)]
         public async Task<IActionResult> Save(TokenModel model)
         {
             var account = await _accountService.GetAccountByIdAsync(model.AccountId);
@@ -98,7 +100,7 @@ namespace Nop.Plugin.Misc.InstagramAutomation.Controllers.Admin
         /// localized message instead of a redirect.
         /// </summary>
         [HttpPost]
-        [CheckPermission("Misc.InstagramAutomation.Token")]
+        [CheckPermission(InstagramPermissionConfigManager.TOKEN)]
         public async Task<IActionResult> SaveAjax(TokenModel model)
         {
             var account = await _accountService.GetAccountByIdAsync(model.AccountId);
@@ -133,7 +135,7 @@ namespace Nop.Plugin.Misc.InstagramAutomation.Controllers.Admin
         }
 
         [HttpPost]
-        [CheckPermission("Misc.InstagramAutomation.Token")]
+        [CheckPermission(InstagramPermissionConfigManager.TOKEN)]
         public async Task<IActionResult> Refresh(int accountId)
         {
             var account = await _accountService.GetAccountByIdAsync(accountId);
@@ -166,7 +168,7 @@ namespace Nop.Plugin.Misc.InstagramAutomation.Controllers.Admin
         }
 
         [HttpPost]
-        [CheckPermission("Misc.InstagramAutomation.Token")]
+        [CheckPermission(InstagramPermissionConfigManager.TOKEN)]
         public async Task<IActionResult> Test(int accountId)
         {
             var account = await _accountService.GetAccountByIdAsync(accountId);

@@ -1,4 +1,5 @@
 using Microsoft.AspNetCore.Authorization;
+using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.RateLimiting;
 using Nop.Core;
@@ -13,7 +14,7 @@ namespace Nop.Plugin.Misc.InstagramAutomation.Controllers.Public;
 /// the gate instead.
 /// </summary>
 [AllowAnonymous]
-[EnableRateLimiting("instagram-automation-webhook")]
+[EnableRateLimiting(InstagramAutomationDefaults.WebhookRateLimitPolicyName)]
 public class InstagramTelegramWebhookController : Controller
 {
     private const long MAX_WEBHOOK_BODY_BYTES = 256_000;
@@ -41,7 +42,7 @@ public class InstagramTelegramWebhookController : Controller
     {
         // Plain HTTP is refused before the secret header is read.
         if (!Request.IsHttps)
-            return StatusCode(403);
+            return StatusCode(StatusCodes.Status403Forbidden);
 
         var store = await _storeContext.GetCurrentStoreAsync();
         var providedSecret = Request.Headers[SECRET_TOKEN_HEADER].ToString();

@@ -15,7 +15,7 @@ namespace Nop.Plugin.Misc.InstagramAutomation.Controllers.Public;
 /// Public endpoint the social platform calls: GET answers the subscription handshake, POST delivers
 /// signed events. Both share one rate-limit policy.
 /// </summary>
-[EnableRateLimiting("instagram-automation-webhook")]
+[EnableRateLimiting(InstagramAutomationDefaults.WebhookRateLimitPolicyName)]
 public class InstagramWebhookController : Controller
 {
     private const long MAX_WEBHOOK_BODY_BYTES = 1000000L;

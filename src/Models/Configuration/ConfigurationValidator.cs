@@ -1,6 +1,7 @@
 using FluentValidation;
 using System;
 using System.Globalization;
+using Nop.Plugin.Misc.InstagramAutomation.Domain;
 using Nop.Services.Localization;
 using Nop.Web.Framework.Validators;
 
@@ -58,10 +59,10 @@ public class ConfigurationValidator : BaseNopValidator<ConfigurationModel>
             .GreaterThanOrEqualTo(0)
             .WithMessageAwait(localizationService.GetResourceAsync("Plugins.Misc.InstagramAutomation.Fields.DigestCatchUpGraceMinutes.Invalid"));
         // Checked on the whole model because it ties two fields together: the day checkboxes only
-        // matter when DigestScheduleModeId is 3, and then at least one must be ticked. The error
+        // matter when DigestScheduleModeId is Weekly, and then at least one must be ticked. The error
         // is attached to DigestDayMon so it shows beside the day list.
         RuleFor(model => model)
-            .Must(model => model.DigestScheduleModeId != 3
+            .Must(model => model.DigestScheduleModeId != (int)DigestScheduleMode.Weekly
                            || model.DigestDayMon || model.DigestDayTue || model.DigestDayWed || model.DigestDayThu
                            || model.DigestDayFri || model.DigestDaySat || model.DigestDaySun)
             .WithMessageAwait(localizationService.GetResourceAsync("Plugins.Misc.InstagramAutomation.Fields.DigestDaysOfWeek.Required"))
