@@ -24,7 +24,7 @@ public class TelegramApprovalWebhookService : ITelegramApprovalWebhookService {
 	/// store never accepts updates. FixedTimeEquals makes the comparison time independent of where
 	/// the bytes first differ.
 	/// </summary>
-	public async Task<bool> IsValidSecretAsync(int storeId, string providedSecret) { InstagramAutomationSettings settings = await _settingService.LoadSettingAsync<InstagramAutomationSettings>(storeId); string expected = settings.TelegramWebhookSecret; if (string.IsNullOrEmpty(expected) || string.IsNullOrEmpty(providedSecret)) { return false; } byte[] expectedBytes = UTF8Encoding.UTF8.GetBytes(expected), providedBytes = UTF8Encoding.UTF8.GetBytes(providedSecret); return System.Security.Cryptography.CryptographicOperations.FixedTimeEquals((ReadOnlySpan<byte>)expectedBytes, (ReadOnlySpan<byte>)providedBytes); }
+	public async Task<bool> IsValidSecretAsync(int storeId, string providedSecret) { InstagramAutomationSettings settings = await _settingService.LoadSettingAsync<InstagramAutomationSettings>(storeId); string expected = settings.TelegramWebhookSecret; if (string.IsNullOrEmpty(expected) || string.IsNullOrEmpty(providedSecret)) { return false; } byte[] expectedBytes = Encoding.UTF8.GetBytes(expected), providedBytes = Encoding.UTF8.GetBytes(providedSecret); return System.Security.Cryptography.CryptographicOperations.FixedTimeEquals(expectedBytes, providedBytes); }
 	/// <summary>
 	/// Handles one Telegram update. Empty bodies, malformed JSON and updates without a
 	/// callback_query object are ignored silently, since there is no callback to answer.

@@ -23,7 +23,7 @@ public class Migration_0002_LicenseActivatedLocales : Migration
     public override void Up()
     {
         // Key is the resource name; each value pairs the Spanish text with the English one.
-        var resource = new Dictionary<string, (string es, string en)>
+        var resourceTexts = new Dictionary<string, (string es, string en)>
         {
             ["Plugins.Misc.InstagramAutomation.License.Activated.Title"] = ("Licencia activada correctamente", "License activated successfully"),
             ["Plugins.Misc.InstagramAutomation.License.Activated.Subtitle"] = ("Tu producto está activado para este dominio.", "Your product is activated for this domain."),
@@ -36,7 +36,7 @@ public class Migration_0002_LicenseActivatedLocales : Migration
         var resources = _dataProvider.GetTable<LocaleStringResource>();
 
         foreach (var language in languages)
-            foreach (var (resourceName, text) in resource)
+            foreach (var (resourceName, text) in resourceTexts)
             {
                 // Spanish if the culture starts with "es" or the SEO code is "mx" or "es"; for
                 // example "es-AR" qualifies and "en-US" does not.

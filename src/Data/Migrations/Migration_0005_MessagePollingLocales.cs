@@ -25,7 +25,7 @@ public class Migration_0005_MessagePollingLocales : Migration
     {
         // Spanish and English text per resource; the hints describe 0 as polling on every task run
         // and negative values as invalid.
-        var resource = new Dictionary<string, (string es, string en)>
+        var resourceTexts = new Dictionary<string, (string es, string en)>
         {
             ["Plugins.Misc.InstagramAutomation.Fields.MessagePollingEnabled"] = (
                 "Sondear mensajes directos",
@@ -50,7 +50,7 @@ public class Migration_0005_MessagePollingLocales : Migration
         var resources = _dataProvider.GetTable<LocaleStringResource>();
 
         foreach (var language in languages)
-            foreach (var (resourceName, text) in resource)
+            foreach (var (resourceName, text) in resourceTexts)
             {
                 // Same Spanish test as Migration_0002; for example culture "es-MX" or SEO code
                 // "mx" takes the Spanish text.

@@ -160,7 +160,7 @@ public class FlowDefinitionParser : IFlowDefinitionParser
 
         // Runs after the loop above has collected every key, so a transition can point to a step
         // that appears later in the list.
-        foreach (var step in flow.Steps.Where(single => !string.IsNullOrWhiteSpace(single.Key)))
+        foreach (var step in flow.Steps.Where(step => !string.IsNullOrWhiteSpace(step.Key)))
             ValidateStep(flow, step, keys, result, maxReaskMinutes);
 
         // A blank StartStepKey is allowed; the runtime then starts at the first step. Only a
@@ -581,7 +581,7 @@ public class FlowDefinitionParser : IFlowDefinitionParser
 
     /// <summary>
     /// True when a lone step with content but no usable transitions acts as the catch-all
-    /// terminal (backward-compatibility: Phase B data has a single text-only step, no transitions).
+    /// terminal (backward-compatibility: older flows have a single text-only step, no transitions).
     /// </summary>
     private static bool IsImplicitTerminal(FlowDefinition flow, FlowStep step)
     {

@@ -154,8 +154,8 @@ public class MetaGraphService : IMetaGraphService
 
         try
         {
-            var userId = platform == SocialPlatform.Instagram ? "id,username" : "id,name";
-            var path = $"{version}/me?fields={userId}";
+            var fields = platform == SocialPlatform.Instagram ? "id,username" : "id,name";
+            var path = $"{version}/me?fields={fields}";
 
             using var document = await GetAsync(host, path, accessToken);
             var root = document.RootElement;

@@ -268,7 +268,7 @@ public class TelegramNotificationService : ITelegramNotificationService
             "Plugins.Misc.InstagramAutomation.Notification.Telegram.Heading",
             languageId, true, string.Empty, false);
 
-        var reapedLabel = await _localizationService.GetResourceAsync(
+        var failedRepliesLabel = await _localizationService.GetResourceAsync(
             "Plugins.Misc.InstagramAutomation.Notification.FailedReplies",
             languageId, true, string.Empty, false);
 
@@ -277,7 +277,7 @@ public class TelegramNotificationService : ITelegramNotificationService
         sb.AppendLine(WebUtility.HtmlEncode(digest.StoreName));
         // FailedReplyCount is a number and needs no encoding; the store name and labels are text
         // and do.
-        sb.AppendLine($"{WebUtility.HtmlEncode(reapedLabel)}: {digest.FailedReplyCount}");
+        sb.AppendLine($"{WebUtility.HtmlEncode(failedRepliesLabel)}: {digest.FailedReplyCount}");
 
         return await SendMessageAsync(digest.StoreId, sb.ToString());
     }
