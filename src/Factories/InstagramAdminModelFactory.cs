@@ -636,7 +636,7 @@ public class InstagramAdminModelFactory
     /// <summary>
     /// Prepare the activity search model.
     /// </summary>
-    public async Task<Models.Event.EventSearchModel> PrepareEventSearchModelAsync(Models.Event.EventSearchModel searchModel)
+    public async Task<EventSearchModel> PrepareEventSearchModelAsync(EventSearchModel searchModel)
     {
         ArgumentNullException.ThrowIfNull(searchModel);
 
@@ -649,7 +649,7 @@ public class InstagramAdminModelFactory
     /// <summary>
     /// Prepare the paged activity list.
     /// </summary>
-    public async Task<Models.Event.EventListModel> PrepareEventListModelAsync(Models.Event.EventSearchModel searchModel)
+    public async Task<EventListModel> PrepareEventListModelAsync(EventSearchModel searchModel)
     {
         ArgumentNullException.ThrowIfNull(searchModel);
 
@@ -660,7 +660,7 @@ public class InstagramAdminModelFactory
         var events = await _eventService.SearchEventsAsync(storeId, status,
             pageIndex: searchModel.Page - 1, pageSize: searchModel.PageSize);
 
-        return await new Models.Event.EventListModel().PrepareToGridAsync(searchModel, events, () =>
+        return await new EventListModel().PrepareToGridAsync(searchModel, events, () =>
         {
             return events.SelectAwait(async item => await PrepareEventModelAsync(item, false));
         });
@@ -671,11 +671,11 @@ public class InstagramAdminModelFactory
     /// </summary>
     /// <param name="instagramEvent">Activity row.</param>
     /// <param name="includeRawJson">Whether to include the raw JSON envelope.</param>
-    public async Task<Models.Event.EventModel> PrepareEventModelAsync(InstagramEvent instagramEvent, bool includeRawJson)
+    public async Task<EventModel> PrepareEventModelAsync(InstagramEvent instagramEvent, bool includeRawJson)
     {
         ArgumentNullException.ThrowIfNull(instagramEvent);
 
-        var model = new Models.Event.EventModel
+        var model = new EventModel
         {
             Id = instagramEvent.Id,
             EventId = instagramEvent.EventId,

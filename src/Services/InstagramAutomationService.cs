@@ -315,7 +315,7 @@ namespace Nop.Plugin.Misc.InstagramAutomation.Services
         /// completes the conversation once queued.
         /// </summary>
         /// <returns>True when the step was queued; false when suppressed (anti-flood cap reached).</returns>
-        private async System.Threading.Tasks.Task<bool> QueueFlowStepAsync(int storeId, InstagramAutomationSettings settings,
+        private async Task<bool> QueueFlowStepAsync(int storeId, InstagramAutomationSettings settings,
             SocialAccount account, SocialConversation conversation, FlowStep step, string commentId, string fromUserId,
             string fromUsername, string traceId, bool autoApprove)
         {
@@ -371,7 +371,7 @@ namespace Nop.Plugin.Misc.InstagramAutomation.Services
         /// a warning and never thrown: the normal dashboard path keeps working regardless of the chat.
         /// </summary>
         /// <param name="pendingReply">The queued reply awaiting a human decision.</param>
-        private async System.Threading.Tasks.Task RequestTelegramApprovalAsync(InstagramPendingReply pendingReply)
+        private async Task RequestTelegramApprovalAsync(InstagramPendingReply pendingReply)
         {
             if (pendingReply.Status != PendingReplyStatus.Pending)
                 return;
@@ -392,7 +392,7 @@ namespace Nop.Plugin.Misc.InstagramAutomation.Services
         /// Counts queued/sent replies addressed at one Instagram user within the conversation
         /// window, across all keywords.
         /// </summary>
-        private async System.Threading.Tasks.Task<int> CountQueuedRepliesForUserAsync(int storeId, int socialAccountId,
+        private async Task<int> CountQueuedRepliesForUserAsync(int storeId, int socialAccountId,
             string fromUserId, int windowHours)
         {
             // The window is at least one hour for counting, so a non-positive window setting still
@@ -406,7 +406,7 @@ namespace Nop.Plugin.Misc.InstagramAutomation.Services
         /// nudge or a free-form closing).
         /// </summary>
         /// <returns>True when queued; false when the text is empty or suppressed by the anti-flood cap.</returns>
-        private async System.Threading.Tasks.Task<bool> QueuePlainDmAsync(int storeId, InstagramAutomationSettings settings,
+        private async Task<bool> QueuePlainDmAsync(int storeId, InstagramAutomationSettings settings,
             SocialAccount account, SocialConversation conversation, string text, string traceId, bool autoApprove,
             bool isClosingMessage = false)
         {
@@ -451,7 +451,7 @@ namespace Nop.Plugin.Misc.InstagramAutomation.Services
         /// Sends the configured (or default) closing text and completes the conversation.
         /// </summary>
         /// <returns>True when the conversation was closed; false when the closing message was suppressed by the anti-flood cap.</returns>
-        private async System.Threading.Tasks.Task<bool> CloseWithClosingTextAsync(int storeId, InstagramAutomationSettings settings,
+        private async Task<bool> CloseWithClosingTextAsync(int storeId, InstagramAutomationSettings settings,
             SocialAccount account, SocialConversation conversation, FlowStep currentStep, string traceId, bool autoApprove)
         {
             var closingText = await ResolveClosingTextAsync(settings, currentStep);
@@ -473,7 +473,7 @@ namespace Nop.Plugin.Misc.InstagramAutomation.Services
             return true;
         }
 
-        private async System.Threading.Tasks.Task<string> ResolveClosingTextAsync(InstagramAutomationSettings settings, FlowStep step)
+        private async Task<string> ResolveClosingTextAsync(InstagramAutomationSettings settings, FlowStep step)
         {
             if (!string.IsNullOrWhiteSpace(step?.Reask?.ClosingText))
                 return step.Reask.ClosingText;
@@ -489,7 +489,7 @@ namespace Nop.Plugin.Misc.InstagramAutomation.Services
         #region IInstagramAutomationService
 
         /// <inheritdoc />
-        public async System.Threading.Tasks.Task ProcessEventsAsync(int storeId)
+        public async Task ProcessEventsAsync(int storeId)
         {
             var settings = await _settingService.LoadSettingAsync<InstagramAutomationSettings>(storeId);
             var events = await _eventService.GetReceivedEventsAsync(storeId);
@@ -520,7 +520,7 @@ namespace Nop.Plugin.Misc.InstagramAutomation.Services
             }
         }
 
-        private async System.Threading.Tasks.Task ProcessSingleEventAsync(int storeId, InstagramAutomationSettings settings, InstagramEvent instagramEvent)
+        private async Task ProcessSingleEventAsync(int storeId, InstagramAutomationSettings settings, InstagramEvent instagramEvent)
         {
             var account = instagramEvent.SocialAccountId.HasValue
                 ? await _accountService.GetAccountByIdAsync(instagramEvent.SocialAccountId.Value)
@@ -540,7 +540,7 @@ namespace Nop.Plugin.Misc.InstagramAutomation.Services
             await ProcessMessagesAsync(storeId, settings, instagramEvent, account);
         }
 
-        private async System.Threading.Tasks.Task ProcessCommentsAsync(int storeId, InstagramAutomationSettings settings,
+        private async Task ProcessCommentsAsync(int storeId, InstagramAutomationSettings settings,
             InstagramEvent instagramEvent, SocialAccount account)
         {
             var comments = ExtractComments(instagramEvent.RawJson);
@@ -604,7 +604,7 @@ namespace Nop.Plugin.Misc.InstagramAutomation.Services
             }
         }
 
-        private async System.Threading.Tasks.Task StartFlowFromCommentAsync(int storeId, InstagramAutomationSettings settings,
+        private async Task StartFlowFromCommentAsync(int storeId, InstagramAutomationSettings settings,
             SocialAccount account, InstagramKeyword keyword, FlowDefinition flow, ParsedComment comment,
             string fromUserId, string fromUsername, string traceId, bool autoApprove)
         {
@@ -690,7 +690,7 @@ namespace Nop.Plugin.Misc.InstagramAutomation.Services
                 socialAccountId: account.Id);
         }
 
-        private async System.Threading.Tasks.Task QueueSimpleReplyAsync(int storeId, InstagramAutomationSettings settings,
+        private async Task QueueSimpleReplyAsync(int storeId, InstagramAutomationSettings settings,
             SocialAccount account, InstagramKeyword keyword, ParsedComment comment, string fromUserId, string fromUsername,
             string traceId, bool autoApprove)
         {
@@ -745,7 +745,7 @@ namespace Nop.Plugin.Misc.InstagramAutomation.Services
                 }, account.Id);
         }
 
-        private async System.Threading.Tasks.Task ProcessMessagesAsync(int storeId, InstagramAutomationSettings settings,
+        private async Task ProcessMessagesAsync(int storeId, InstagramAutomationSettings settings,
             InstagramEvent instagramEvent, SocialAccount account)
         {
             var messages = ExtractMessages(instagramEvent.RawJson);
@@ -807,7 +807,7 @@ namespace Nop.Plugin.Misc.InstagramAutomation.Services
         /// Resolves an incoming message against the conversation's current step and either advances,
         /// nudges on a mismatch or closes the conversation.
         /// </summary>
-        private async System.Threading.Tasks.Task AdvanceConversationAsync(int storeId, InstagramAutomationSettings settings,
+        private async Task AdvanceConversationAsync(int storeId, InstagramAutomationSettings settings,
             SocialAccount account, SocialConversation conversation, ParsedMessage message, string traceId)
         {
             var keyword = conversation.KeywordId.HasValue ? await _keywordService.GetKeywordByIdAsync(conversation.KeywordId.Value) : null;
@@ -871,7 +871,7 @@ namespace Nop.Plugin.Misc.InstagramAutomation.Services
         /// <summary>
         /// Nudges (or closes) the conversation after an unrecognized reply.
         /// </summary>
-        private async System.Threading.Tasks.Task HandleMismatchAsync(int storeId, InstagramAutomationSettings settings,
+        private async Task HandleMismatchAsync(int storeId, InstagramAutomationSettings settings,
             SocialAccount account, SocialConversation conversation, FlowDefinition flow, string traceId, bool autoApprove)
         {
             var currentStep = _flowParser.GetStep(flow, conversation.StepKey);
@@ -944,7 +944,7 @@ namespace Nop.Plugin.Misc.InstagramAutomation.Services
                 socialAccountId: account.Id);
         }
 
-        private async System.Threading.Tasks.Task<string> BuildMismatchNudgeAsync(FlowDefinition flow, string currentStepKey)
+        private async Task<string> BuildMismatchNudgeAsync(FlowDefinition flow, string currentStepKey)
         {
             var hint = _flowParser.GetExpectedHint(flow, currentStepKey, maxPhrases: 2);
             if (string.IsNullOrWhiteSpace(hint))
@@ -957,7 +957,7 @@ namespace Nop.Plugin.Misc.InstagramAutomation.Services
             return template.Replace("{hint}", hint);
         }
 
-        private async System.Threading.Tasks.Task HandleOptOutAsync(int storeId, SocialAccount account, string fromUserId, string traceId)
+        private async Task HandleOptOutAsync(int storeId, SocialAccount account, string fromUserId, string traceId)
         {
             await _optOutService.AddOptOutAsync(storeId, account.Id, fromUserId);
 
@@ -970,7 +970,7 @@ namespace Nop.Plugin.Misc.InstagramAutomation.Services
         }
 
         /// <inheritdoc />
-        public async System.Threading.Tasks.Task SendPendingAsync(int storeId)
+        public async Task SendPendingAsync(int storeId)
         {
             var settings = await _settingService.LoadSettingAsync<InstagramAutomationSettings>(storeId);
             var ready = await _pendingReplyService.GetReadyToSendAsync(storeId, DateTime.UtcNow);
@@ -988,7 +988,7 @@ namespace Nop.Plugin.Misc.InstagramAutomation.Services
             }
         }
 
-        private async System.Threading.Tasks.Task SendSingleAsync(int storeId, InstagramAutomationSettings settings,
+        private async Task SendSingleAsync(int storeId, InstagramAutomationSettings settings,
             InstagramPendingReply reply)
         {
             var account = await _accountService.GetAccountByIdAsync(reply.SocialAccountId);
@@ -1110,7 +1110,7 @@ namespace Nop.Plugin.Misc.InstagramAutomation.Services
         /// a plain conversational DM. Outside the window, when the reply carries a comment id, it
         /// goes out through the Private Replies API (comments edge) instead.
         /// </summary>
-        private async System.Threading.Tasks.Task DeliverDirectMessageAsync(int storeId, InstagramAutomationSettings settings,
+        private async Task DeliverDirectMessageAsync(int storeId, InstagramAutomationSettings settings,
             SocialAccount account, InstagramPendingReply reply, string dmBody, IList<MetaQuickReply> quickReplies,
             string accessToken, string version)
         {
@@ -1174,7 +1174,7 @@ namespace Nop.Plugin.Misc.InstagramAutomation.Services
             }
         }
 
-        private async System.Threading.Tasks.Task HandleSendFailureAsync(int storeId, InstagramAutomationSettings settings,
+        private async Task HandleSendFailureAsync(int storeId, InstagramAutomationSettings settings,
             InstagramPendingReply reply, string error)
         {
             reply.Attempts++;
@@ -1207,7 +1207,7 @@ namespace Nop.Plugin.Misc.InstagramAutomation.Services
         }
 
         /// <inheritdoc />
-        public async System.Threading.Tasks.Task ExpireConversationsAsync(int storeId)
+        public async Task ExpireConversationsAsync(int storeId)
         {
             var settings = await _settingService.LoadSettingAsync<InstagramAutomationSettings>(storeId);
 
@@ -1236,7 +1236,7 @@ namespace Nop.Plugin.Misc.InstagramAutomation.Services
         /// Re-asks (or closes) active conversations silent for longer than their step's AFTER
         /// threshold. Each candidate is re-read fresh before it is changed.
         /// </summary>
-        private async System.Threading.Tasks.Task RunSilenceReaskSweepAsync(int storeId, InstagramAutomationSettings settings, DateTime now)
+        private async Task RunSilenceReaskSweepAsync(int storeId, InstagramAutomationSettings settings, DateTime now)
         {
             var snapshots = await _conversationService.GetActiveConversationsAsync(storeId);
             if (snapshots.Count == 0)
@@ -1344,7 +1344,7 @@ namespace Nop.Plugin.Misc.InstagramAutomation.Services
         }
 
         /// <inheritdoc />
-        public async System.Threading.Tasks.Task<int> ResetTrialArtifactsAsync(int storeId)
+        public async Task<int> ResetTrialArtifactsAsync(int storeId)
         {
             IList<int> storeIds;
             if (storeId > 0)

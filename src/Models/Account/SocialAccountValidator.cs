@@ -9,7 +9,7 @@ namespace Nop.Plugin.Misc.InstagramAutomation.Models.Account
     /// <summary>
     /// The validator for the social account model.
     /// </summary>
-    public class SocialAccountValidator : Nop.Web.Framework.Validators.BaseNopValidator<SocialAccountModel>
+    public class SocialAccountValidator : BaseNopValidator<SocialAccountModel>
     {
         public SocialAccountValidator(ILocalizationService localizationService)
         {

@@ -39,7 +39,7 @@ public class FlowTemplateValidator : BaseNopValidator<FlowTemplateModel>
         // The category must be a declared enum value. Zero fails unless the enum declares a member
         // with that value.
         RuleFor(model => model.BusinessCategoryId)
-            .Must(categoryId => System.Enum.IsDefined(typeof(TemplateBusinessCategory), categoryId))
+            .Must(categoryId => Enum.IsDefined(typeof(TemplateBusinessCategory), categoryId))
             .WithMessageAwait(localizationService.GetResourceAsync(
                 "Plugins.Misc.InstagramAutomation.FlowTemplate.Fields.BusinessCategory.Hint"));
 
