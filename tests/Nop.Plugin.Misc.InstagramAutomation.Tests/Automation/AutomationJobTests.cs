@@ -17,14 +17,14 @@ using Xunit;
 namespace Nop.Plugin.Misc.InstagramAutomation.Tests.Automation;
 
 /// <summary>
-/// The jobs of the automation task (issue 8), each driven through the host as a user does, against the stand-ins.
+/// The jobs of the automation task, each driven through the host as a user does, against the stand-ins.
 /// </summary>
 public class AutomationJobTests
 {
     private static string Text(JsonNode node, string name) => (string)node[name];
 
     [Fact]
-    public async Task Job1_ASignedMatchingComment_GetsThePublicReplyAndAPrivateReplyOnTheScheduledRun_OnceAndOnlyIfItMatches_EvenWhenTheDmIsRetried()
+    public async Task ASignedMatchingComment_GetsThePublicReplyAndAPrivateReplyOnTheScheduledRun_OnceAndOnlyIfItMatches_EvenWhenTheDmIsRetried()
     {
         using var shop = await Shop.OpenAsync(Shop.SimpleKeyword());
         // Another account's token: the comment reply goes out, the DM from this account is refused.
@@ -56,7 +56,7 @@ public class AutomationJobTests
     }
 
     [Fact]
-    public async Task Job2_AFlowKeyword_StartsTheFlow_AdvancesByWebhookAndByPolling_Nudges_Completes_AndAnOptOutStopsIt()
+    public async Task AFlowKeyword_StartsTheFlow_AdvancesByWebhookAndByPolling_Nudges_Completes_AndAnOptOutStopsIt()
     {
         using var shop = await Shop.OpenAsync(Shop.FlowKeyword(), new() { ["FlowMessageCooldownSeconds"] = "0" });
         async Task<JsonNode> RunAsync(object webhook = null)
@@ -93,7 +93,7 @@ public class AutomationJobTests
     }
 
     [Fact]
-    public async Task Job3_ApprovalRequestsReachTelegram_ApproveOrRejectThere_OrApproveInTheQueue_DecideWhatIsSent()
+    public async Task ApprovalRequestsReachTelegram_ApproveOrRejectThere_OrApproveInTheQueue_DecideWhatIsSent()
     {
         using var shop = await Shop.OpenAsync(Shop.SimpleKeyword(autoApprove: false));
         await shop.ConnectTelegramAsync();
@@ -133,7 +133,7 @@ public class AutomationJobTests
     }
 
     [Fact]
-    public async Task Job4_ARefusedSendIsRetriedThenFailedWithATelegramAlert_AndTheCooldownAndTheHourlyCapDeferSends()
+    public async Task ARefusedSendIsRetriedThenFailedWithATelegramAlert_AndTheCooldownAndTheHourlyCapDeferSends()
     {
         using var shop = await Shop.OpenAsync(Shop.FlowKeyword(), new() { ["MaxPendingReplyAttempts"] = "1" });
         await shop.ConnectTelegramAsync();
@@ -174,7 +174,7 @@ public class AutomationJobTests
     }
 
     [Fact]
-    public async Task Job5_TokenRefreshReaskClosingExpiryDigestAndLogPurge_HappenOnRunsWhenDue_AndNothingWithTheMasterSwitchOff()
+    public async Task TokenRefreshReaskClosingExpiryDigestAndLogPurge_HappenOnRunsWhenDue_AndNothingWithTheMasterSwitchOff()
     {
         static string At(double hours) => DateTime.UtcNow.AddHours(hours).ToString("HH:mm");
         using var shop = await Shop.OpenAsync(Shop.FlowKeyword(autoApprove: false), new()

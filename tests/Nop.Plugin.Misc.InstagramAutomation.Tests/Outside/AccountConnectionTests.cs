@@ -4,7 +4,7 @@ using Nop.Plugin.Misc.InstagramAutomation.Tests.Host;
 namespace Nop.Plugin.Misc.InstagramAutomation.Tests.Outside;
 
 /// <summary>
-/// Job 1 of the outside-servers issue: the account and token screens against the Meta Graph stand-in.
+/// The account and token screens against the Meta Graph stand-in.
 /// </summary>
 public class AccountConnectionTests : IDisposable
 {

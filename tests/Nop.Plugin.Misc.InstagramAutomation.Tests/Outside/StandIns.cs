@@ -41,7 +41,7 @@ internal static class StandIns
         json.First(property => string.Equals(property.Key, name, StringComparison.OrdinalIgnoreCase)).Value;
 
     /// <summary>
-    /// An Instagram account in the plugin (its account screen is another issue's), whose token is then saved on the token screen.
+    /// An Instagram account stored in the plugin's data, whose token is then saved on the token screen.
     /// </summary>
     public static Task<int> CreateAccountAsync(HostFactory factory, string externalId) => factory.WithServicesAsync(async services =>
     {

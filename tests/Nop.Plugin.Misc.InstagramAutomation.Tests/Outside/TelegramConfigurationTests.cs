@@ -8,7 +8,7 @@ using Xunit;
 namespace Nop.Plugin.Misc.InstagramAutomation.Tests.Outside;
 
 /// <summary>
-/// Job 2 of the outside-servers issue: Configure's Telegram buttons against the Telegram stand-in.
+/// Configure's Telegram buttons against the Telegram stand-in.
 /// </summary>
 public class TelegramConfigurationTests : IDisposable
 {
